@@ -70,7 +70,7 @@ namespace Unity_Lite_Service
 
 
                     //Turn them into a valid Assembly
-                    UnityController.PluginManager.ReloadPlugins();
+                    UnityController.PluginManager.ReloadPlugins(false);
 
                     result = "Plugin Installed Successfully! Restarting now.";
                     return LOG_TYPE.SUCCESS;

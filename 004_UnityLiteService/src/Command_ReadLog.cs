@@ -3,7 +3,6 @@ using System.Linq;
 using Unity_Lite_Service.Classes.Screenshots;
 using Unity_Common_Lib;
 using Unity_Lite_Service;
-using Unity_Lite_Service.Classes.FIXED_SERVICE;
 using System.IO.Ports;
 
 namespace Unity_Lite_Service

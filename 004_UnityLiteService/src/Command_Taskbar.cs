@@ -18,13 +18,13 @@ namespace Unity_Lite_Service
 
             if (args[0] == "on")
             {
-                InterfaceSend.SendTaskbarSetState(null, true);
+                InterfaceSend.SendTaskbarSetState(null, true, true);
                 result = "Taskbar Visible";
                 return Unity_Common_Lib.LOG_TYPE.SUCCESS;
             }
             else if (args[0] == "off")
             {
-                InterfaceSend.SendTaskbarSetState(null, false);
+                InterfaceSend.SendTaskbarSetState(null, false, true);
                 result = "Taskbar Hidden";
                 return Unity_Common_Lib.LOG_TYPE.SUCCESS;
             }

@@ -2,7 +2,6 @@ using System;
 using Unity_Lite_Service.Classes.Screenshots;
 using Unity_Common_Lib;
 using Unity_Lite_Service;
-using Unity_Lite_Service.Classes.FIXED_SERVICE;
 using System.IO.Ports;
 using RS232_Display_Controller.Classes;
 

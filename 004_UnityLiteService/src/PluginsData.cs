@@ -1,6 +1,5 @@
 using System;
 using System.Net.Sockets;
-using Unity_Lite_Service.PacketHandling;
 using Unity_Lite_Service.Classes.SocketCommunicator.Local_Server;
 using Unity_Common_Lib;
 

@@ -1,0 +1,10 @@
+namespace Unity_Lite_Service
+{
+    static class Program
+    {
+        static void Main()
+        {
+            ConfigureService.Configure();
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using Xunit;
+
+namespace UnityLiteService.Tests
+{
+    [Collection("service")]
+    public class ServiceStartTests
+    {
+        private readonly ServiceFixture service;
+
+        public ServiceStartTests(ServiceFixture service)
+        {
+            this.service = service;
+        }
+
+        [Fact]
+        public void StartedServiceAnswersHelpWithTheCommandList()
+        {
+            using (Agent agent = service.Connect())
+            {
+                agent.Send("unity-commmand|help");
+                string[] answer = agent.ReadUntil(f => f.Length > 3 && f[0] == "log" && f[2].Contains("Provides help"));
+
+                Assert.NotNull(answer);
+                Assert.Contains("help - Provides help for all loaded commands", answer[2]);
+                Assert.Contains("empty_content FILEPATH", answer[2]);
+                Assert.Equal("INFO", answer[3]);
+            }
+        }
+    }
+}
