@@ -65,6 +65,7 @@ namespace Unity_Lite_Service
             {
                 Log.WriteException(ex, "Unable to start the local server");
             }
+            new Scripts();
             new Apps();
             new ControlBoardInfo();
             new RSMain(Config.RootDataDirectory, Config.ConfigBase.webServerRoot + "rscommands", UnitInfo.unitInfoStructure.unitId, Config.ConfigBase.mac, 3600, 60, 3600);

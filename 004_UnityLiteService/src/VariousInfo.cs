@@ -43,7 +43,10 @@ namespace Unity_Lite_Service
                     {
                         // The first sample of a counter can read zero.
                         uptime.NextValue();    //Call this an extra time before reading its value
-                        return TimeSpan.FromSeconds(uptime.NextValue());
+                        // Mono has no such counter and reads zero every time: that counts as a
+                        // failure, so the Stopwatch fallback is used.
+                        float seconds = uptime.NextValue();
+                        return seconds > 0 ? TimeSpan.FromSeconds(seconds) : TimeSpan.MinValue;
                     }
                 }
                 catch

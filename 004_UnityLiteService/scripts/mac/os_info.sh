@@ -1,0 +1,3 @@
+#!/bin/bash
+# The OS description, one "Key: value" a line (OS reads ProductName, ProductVersion and BuildVersion).
+sw_vers
