@@ -20,7 +20,7 @@ namespace ComPortTest
         static Process process = null;
         static void Main(string[] args)
         {
-            RunCommand("powershell", @"-executionpolicy unrestricted -File D:\PS-Scripts\InstalledPrograms.ps1");
+            RunCommand("powershell", @"D:\PS-Scripts\InstalledPrograms.ps1", "");
             // Output handler calls can still be running after the launch returns, so this pause
             // gives them time to fill the list before it is printed and counted.
             Thread.Sleep(1000);
