@@ -16,7 +16,7 @@ namespace UnityLiteService.Tests
 
         public BroadSignConsole(string args)
         {
-            process = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(Stubs.Dir, "broadsign", "console.py") + "\" " + args)
+            process = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(SourceTree.Dir, "stubs", "broadsign", "console.py") + "\" " + args)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
@@ -31,28 +31,28 @@ namespace UnityLiteService.Tests
         }
     }
 
-    public static class Stubs
+    public static class SourceTree
     {
-        /// <summary>The repository's stubs/ folder, found upwards from the test binaries.</summary>
+        /// <summary>The repository's folder, found upwards from the test binaries.</summary>
         public static readonly string Dir = Find(AppDomain.CurrentDomain.BaseDirectory);
 
         private static string Find(string dir)
         {
             while (!Directory.Exists(Path.Combine(dir, "stubs", "broadsign")))
                 dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-            return Path.Combine(dir, "stubs");
+            return dir;
         }
     }
 
     [Collection("service")]
     public class BroadSignConsoleTests
     {
+        private readonly ServiceFixture service;
+
         public BroadSignConsoleTests(ServiceFixture service)
         {
             this.service = service;
         }
-
-        private readonly ServiceFixture service;
 
         private static string Run(string line, out LOG_TYPE type)
         {
@@ -109,7 +109,7 @@ namespace UnityLiteService.Tests
         {
             if (File.Exists(Path)) return;
             Directory.CreateDirectory(System.IO.Path.GetDirectoryName(Path));
-            File.Copy(System.IO.Path.Combine(Stubs.Dir, "broadsign", "bsp"), Path);
+            File.Copy(System.IO.Path.Combine(SourceTree.Dir, "stubs", "broadsign", "bsp"), Path);
             Process.Start("chmod", "+x " + Path).WaitForExit();
             placed = true;
         }

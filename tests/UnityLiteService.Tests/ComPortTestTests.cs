@@ -19,7 +19,7 @@ namespace UnityLiteService.Tests
             // Started as the README says: from 001_ComPortTest, which holds D:/PS-Scripts/InstalledPrograms.ps1.
             var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ComPortTest.exe") + "\"")
             {
-                WorkingDirectory = Path.Combine(Path.GetDirectoryName(Stubs.Dir), "001_ComPortTest"),
+                WorkingDirectory = Path.Combine(SourceTree.Dir, "001_ComPortTest"),
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardInput = true
