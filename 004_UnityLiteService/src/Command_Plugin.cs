@@ -97,10 +97,14 @@ namespace Unity_Lite_Service
                 UnityController.PluginManager.UpdateStatusPlugin(args[1], false);
                 PluginsSend.SendLoadedPluginsList(null, true);
             }
+            else
+            {
+                result = "Error executing plugin command!";
+                return LOG_TYPE.FAIL;
+            }
 
-            result = "Error executing plugin command!";
-
-            return LOG_TYPE.FAIL;
+            result = "Plugin " + args[0] + " done: " + args[1];
+            return LOG_TYPE.SUCCESS;
         }
     }
 }

@@ -67,7 +67,9 @@ namespace Unity_Lite_Service
             }
             new Apps();
             new ControlBoardInfo();
-            new RSMain(Config.RootDataDirectory, Config.ConfigBase.webServerRoot + "rscommands", UnitInfo.unitInfoStructure.unitId, Config.ConfigBase.mac, 3600, 60, 3600);
+            // RSMain works only for a registered unit: it gets the unit id the registration brings.
+            CommandManager.ExecuteCommand("post_info register_only", "", "", (success, result, type) =>
+                new RSMain(Config.RootDataDirectory, Config.ConfigBase.webServerRoot + "rscommands", UnitInfo.unitInfoStructure.unitId, Config.ConfigBase.mac, 3600, 60, 3600));
             Log.WriteToLog("Unity Service started", Log.LogType.SUCCESS);
         }
     }

@@ -31,7 +31,7 @@ namespace UnityLiteService.Tests
     }
 
     [CollectionDefinition("service")]
-    public class ServiceCollection : ICollectionFixture<ServiceFixture>
+    public class ServiceCollection : ICollectionFixture<ServiceFixture>, ICollectionFixture<CentralServerFixture>
     {
     }
 
