@@ -169,6 +169,7 @@ namespace Unity_Lite_Service.Classes.SocketCommunicator.Local_Server.Request_Dat
             try
             {
                 UnityController.Config.ConfigBase.rs232Port = value;
+                UnityController.RS232Interface.SerialManager.SetUp(true);
             }
             catch (Exception ex)
             {
@@ -181,6 +182,7 @@ namespace Unity_Lite_Service.Classes.SocketCommunicator.Local_Server.Request_Dat
             try
             {
                 UnityController.Config.ConfigBase.rs232IPAddress = value;
+                UnityController.RS232Interface.SerialManager.SetUp(true);
             }
             catch (Exception ex)
             {
@@ -193,6 +195,7 @@ namespace Unity_Lite_Service.Classes.SocketCommunicator.Local_Server.Request_Dat
             try
             {
                 UnityController.Config.ConfigBase.rs232IPPortNumber = Convert.ToInt32(value.Trim());
+                UnityController.RS232Interface.SerialManager.SetUp(true);
             }
             catch (Exception ex)
             {
@@ -205,6 +208,7 @@ namespace Unity_Lite_Service.Classes.SocketCommunicator.Local_Server.Request_Dat
             try
             {
                 UnityController.Config.ConfigBase.rs232ActiveInterface = value;
+                UnityController.RS232Interface.SerialManager.SetUp(true);
             }
             catch (Exception ex)
             {
