@@ -241,8 +241,10 @@ namespace UnityLiteService.Tests
             {
                 UnitRegistration registration = UnityController.UnitInfo.UnitRegistration;
                 agent.Send("registration|request-registration-status");
-                Assert.Equal(registration.GetRegistrationStatus().ToString(), agent.ReadUntil("registration", "request-registration-status")[2]);
-                Assert.Equal(registration.GetMessage(), agent.ReadUntil("registration", "request-registration-message")[2]);
+                string status = agent.ReadUntil("registration", "request-registration-status")[2];
+                string message = agent.ReadUntil("registration", "request-registration-message")[2];
+                Assert.Equal(registration.GetRegistrationStatus().ToString(), status);
+                Assert.Equal(registration.GetMessage(), message);
 
                 agent.Send("registration|refresh-registration-status");
                 Assert.NotNull(Ask(agent, "unit-info|request-pc-name"));
