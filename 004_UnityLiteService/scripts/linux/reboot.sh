@@ -1,0 +1,3 @@
+#!/bin/bash
+# Reboots the unit (sys_reboot).
+shutdown -r now
