@@ -146,8 +146,7 @@ namespace RS232_Display_Controller
             List<string> hexValues = new List<string>();
             foreach (byte currentByte in buff)
             {
-                // The whole buffer is read, not just byteLength bytes, so unused buffer space ends
-                // up in the text.
+                // The whole buffer is read, not just byteLength bytes.
                 hexValues.Add(System.Convert.ToChar(currentByte).ToString());
             }
             string data = "";

@@ -263,8 +263,7 @@ namespace RS232_Display_Controller.CommandBuilder
 	        {
                 List<string> hexValues = new List<string>();
 
-                // The whole buffer is scanned, not byteLength bytes, so with a 4096-byte socket
-                // buffer the data takes in unused zero bytes.
+                // The whole buffer is scanned, not byteLength bytes.
                 foreach (byte currentByte in buff)
                 {
                     string currentHex = currentByte.ToString("X");

@@ -244,12 +244,11 @@ namespace Unity_Lite_Service.Classes.ControlBoard
 
                 // List of data read back
                 string data = Processes.ExecuteProcessWithResponse("/bin/bash", Processes.ScriptCallWrapper("read_pelreria_data"), "").Message;
-                // Reused for each matching line. Output is split on Environment.NewLine, so lines
-                // with a different ending keep the extra characters in their last token.
+                // Reused for each matching line.
                 List<string> lineData = new List<string>();
         
-                // Split up by strings
-                string[] lines = data.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
+                // Split up by strings (the captured output's lines end in "\r\n" on Linux)
+                string[] lines = data.Split(new string[] { "\r\n", Environment.NewLine }, StringSplitOptions.None);
 
                 // Loop through the lines and assign to the key
                 for(int i = 0; i < lines.Length; i++)

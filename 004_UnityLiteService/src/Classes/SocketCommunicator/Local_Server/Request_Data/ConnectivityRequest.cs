@@ -103,16 +103,19 @@ namespace Unity_Lite_Service.Classes.SocketCommunicator.Local_Server.Request_Dat
             string outcome;
             try
             {
-                // Writes only to a port the serial manager already holds open; it is not opened
-                // here, so a missing or closed port is reported as a failure.
+                // The serial manager keeps its port closed between uses, so a closed port is
+                // opened for this write and closed again; no port (disabled or LAN) is a failure.
                 SerialPort port = UnityController.RS232Interface.SerialManager.GetPort();
-                if (port == null || !port.IsOpen)
+                if (port == null)
                 {
-                    outcome = "Unable to send RS232 message (" + text + "): no open serial port.";
+                    outcome = "Unable to send RS232 message (" + text + "): no serial port.";
                 }
                 else
                 {
+                    bool opened = !port.IsOpen;
+                    if (opened) port.Open();
                     port.WriteLine(text);
+                    if (opened) port.Close();
                     outcome = "RS232 message (" + text + ") successfully written to " + port.PortName + ".";
                 }
             }
