@@ -1,7 +1,8 @@
 // Stand-in for the unit's serial port driver: preloaded (LD_PRELOAD) into the service, it lets
 // Mono's SerialPort use socat pty pairs as serial ports. Ptys have no modem lines, so the modem
-// line ioctls (TIOCM*) succeed with DSR/CTS/CD up instead of failing with ENOTTY, and they drop
-// the parity bit, so the parity a port was set to is kept and read back as a UART does. When
+// line ioctls (TIOCM*) succeed with DSR/CTS/CD up instead of failing with ENOTTY; ptys drop the
+// parity bit (glibc then reports EINVAL), so the parity a port is set to is kept here and read
+// back as from a UART. When
 // SERIAL_DEVICES_DIR names a folder, the machine's serial ports (/dev/ttyS*, ttyUSB*, ttyACM*)
 // are the entries of that folder (links to ptys) and no real serial device is listed or opened.
 #define _GNU_SOURCE
@@ -111,7 +112,7 @@ DIR *opendir(const char *name) {
     const char *dir = getenv("SERIAL_DEVICES_DIR");
     if (d && dir && *dir && (!strcmp(name, "/dev") || !strcmp(name, "/dev/")))
         for (int i = 0; i < SLOTS; i++)
-            if (!lists[i].dev) { lists[i].dev = d; lists[i].extra = real_opendir(dir); break; }
+            if (__sync_bool_compare_and_swap(&lists[i].dev, NULL, d)) { lists[i].extra = real_opendir(dir); break; }
     return d;
 }
 
