@@ -116,8 +116,11 @@ namespace UnityLiteService.Tests
             }
         }
 
-        public static readonly string WorkDir =
-            Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "unity-serial-" + Process.GetCurrentProcess().Id)).FullName;
+        /// <summary>Beside the scanned folder when .ci/run made it (and removes it), else in the temp folder.</summary>
+        public static readonly string WorkDir = Directory.CreateDirectory(Path.Combine(
+            string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SERIAL_DEVICES_DIR")) ? Path.GetTempPath()
+                : Path.GetDirectoryName(Environment.GetEnvironmentVariable("SERIAL_DEVICES_DIR").TrimEnd('/')),
+            "unity-serial-" + Process.GetCurrentProcess().Id)).FullName;
 
         private static string FindStubs()
         {
