@@ -4,6 +4,7 @@ using System.IO;
 using Unity_Common_Lib;
 using Unity_Lite_Service;
 using Xunit;
+using static UnityLiteService.Tests.ServiceFixture;
 
 namespace UnityLiteService.Tests
 {
@@ -52,12 +53,6 @@ namespace UnityLiteService.Tests
         public BroadSignConsoleTests(ServiceFixture service)
         {
             this.service = service;
-        }
-
-        private static string Run(string line, out LOG_TYPE type)
-        {
-            UnityController.CommandManager.ExecuteBlockingCommand(line, out string result, out type, "");
-            return result;
         }
 
         [Fact]
@@ -125,12 +120,6 @@ namespace UnityLiteService.Tests
     {
         public BroadSignTriggerTests(ServiceFixture service)
         {
-        }
-
-        private static string Run(string line, out LOG_TYPE type)
-        {
-            UnityController.CommandManager.ExecuteBlockingCommand(line, out string result, out type, "");
-            return result;
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using RS232_Display_Controller.Classes;
 using Unity_Common_Lib;
 using Unity_Lite_Service;
 using Xunit;
+using static UnityLiteService.Tests.ServiceFixture;
 
 namespace UnityLiteService.Tests
 {
@@ -25,12 +26,6 @@ namespace UnityLiteService.Tests
         {
             this.service = service;
             this.server = server;
-        }
-
-        public static string Run(string line, out LOG_TYPE type)
-        {
-            UnityController.CommandManager.ExecuteBlockingCommand(line, out string result, out type, "");
-            return result;
         }
 
         /// <summary>

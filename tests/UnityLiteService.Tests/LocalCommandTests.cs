@@ -11,6 +11,7 @@ using Unity_Common_Lib;
 using Unity_Lite_Service;
 using Xunit;
 using Log = Unity_Lite_Service.Log;
+using static UnityLiteService.Tests.ServiceFixture;
 
 namespace UnityLiteService.Tests
 {
@@ -25,12 +26,6 @@ namespace UnityLiteService.Tests
         public LocalCommandTests(ServiceFixture service)
         {
             this.service = service;
-        }
-
-        private static string Run(string line, out LOG_TYPE type)
-        {
-            UnityController.CommandManager.ExecuteBlockingCommand(line, out string result, out type, "");
-            return result;
         }
 
         private static bool Within(int seconds, Func<bool> done)

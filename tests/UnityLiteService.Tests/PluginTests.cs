@@ -2,6 +2,7 @@ using System.IO;
 using Unity_Common_Lib;
 using Unity_Lite_Service;
 using Xunit;
+using static UnityLiteService.Tests.ServiceFixture;
 using static UnityLiteService.Tests.CentralServerTests;
 
 namespace UnityLiteService.Tests

@@ -13,6 +13,7 @@ using Unity_Common_Lib;
 using Unity_Lite_Service;
 using Unity_Lite_Service.Classes.ControlBoard;
 using Xunit;
+using static UnityLiteService.Tests.ServiceFixture;
 
 namespace UnityLiteService.Tests
 {
@@ -44,12 +45,6 @@ namespace UnityLiteService.Tests
             UnityController.UnitInfo.unitInfoStructure.displayManufacturer = savedManufacturer;
             UnityController.Config.SaveConfigValues();
             UnityController.RS232Interface.SerialManager.SetUp(true);
-        }
-
-        private static string Run(string line, out LOG_TYPE type)
-        {
-            UnityController.CommandManager.ExecuteBlockingCommand(line, out string result, out type, "");
-            return result;
         }
 
         private static Device Screen(string protocol, string manufacturer, string args = "")

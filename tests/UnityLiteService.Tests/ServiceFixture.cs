@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
+using Unity_Common_Lib;
 using Unity_Lite_Service;
 using Xunit;
 
@@ -19,6 +20,15 @@ namespace UnityLiteService.Tests
         {
             new ServiceHome().Start();
             Port = UnityController.Config.ConfigBase.LocalServicePort;
+        }
+
+        /// <summary>
+        /// Runs a command line through the service's CommandManager.
+        /// </summary>
+        public static string Run(string line, out LOG_TYPE type)
+        {
+            UnityController.CommandManager.ExecuteBlockingCommand(line, out string result, out type, "");
+            return result;
         }
 
         /// <summary>

@@ -1,3 +1,6 @@
+using System.IO;
+using Unity_Lite_Service;
+using Unity_Lite_Service.Classes.Extensions;
 using Xunit;
 
 namespace UnityLiteService.Tests
@@ -25,6 +28,18 @@ namespace UnityLiteService.Tests
                 Assert.Contains("empty_content FILEPATH", answer[2]);
                 Assert.Equal("INFO", answer[3]);
             }
+        }
+
+        [Fact]
+        public void BundledAppsAreCopiedToTheAppsFolder()
+        {
+            string bundled = Path.Combine(Common.GetExecutingDirectoryName(), "apps");
+            Directory.CreateDirectory(bundled);
+            File.WriteAllText(Path.Combine(bundled, "app-test.txt"), "v2");
+
+            new Apps();
+
+            Assert.Equal("v2", File.ReadAllText(Config.RootAppsDirectory + "app-test.txt"));
         }
     }
 }
