@@ -8,8 +8,9 @@ namespace Unity_Lite_Service
     /// <summary>
     /// post_info register_only (the registration refresh): registers this unit with the configured server
     /// (webServerRoot + "register", form fields mac, secondaryMAC, pcname, localip, requestType=register). The
-    /// server answers {"success": true, "unitId": N} or {"success": false, "message": "..."}; the outcome goes to
-    /// UnitInfo.UnitRegistration.
+    /// server answers {"success": true, "unitId": N, ...the unit's record..., "externalIP": "..."} or
+    /// {"success": false, "message": "..."}; the record and address go to UnitInfo, the outcome to
+    /// UnitInfo.UnitRegistration, and the RS232 link is set up again for the record's display manufacturer.
     /// </summary>
     public class Command_PostInfo : Command
     {
@@ -50,8 +51,12 @@ namespace Unity_Lite_Service
                     int unitId = (int?)o["unitId"] ?? 0;
                     if ((bool?)o["success"] == true && unitId > 0)
                     {
-                        UnityController.UnitInfo.unitInfoStructure.unitId = unitId;
+                        UnitInfoStructure unit = o.ToObject<UnitInfoStructure>();
+                        unit.pcname = UnityController.UnitInfo.unitInfoStructure.pcname;
+                        UnityController.UnitInfo.unitInfoStructure = unit;
+                        UnityController.UnitInfo.externalip = (string)o["externalIP"] ?? "";
                         registration.SetRegistered(true);
+                        UnityController.RS232Interface.SerialManager.SetUp(true);
                         result = registration.GetMessage();
                         return LOG_TYPE.SUCCESS;
                     }

@@ -5,8 +5,8 @@ using System.Net.Sockets;
 namespace Unity_Lite_Service
 {
     /// <summary>
-    /// What the service knows about this unit. localip is read once when created; externalip stays
-    /// empty until something sets it.
+    /// What the service knows about this unit. localip is read once when created; the unit's record
+    /// and externalip come with its registration (post_info register_only).
     /// </summary>
     public class UnitInfo
     {

@@ -2,7 +2,8 @@
 """Usage: python3 webserver.py [ROOT] [PORT] [DATA]
 
 GET  /PATH        the file ROOT/PATH (the plugin repository is ROOT/plugins/); / answers "ok".
-POST /register    mac, pcname, ...: the unit id of that MAC (ROOT/units.json, a new MAC gets the next id).
+POST /register    mac, pcname, ...: the record of the unit with that MAC (ROOT/units.json; a new MAC gets a record
+                  holding only the next unitId) and externalIP, the address the request came from.
 POST /feeds       unitID, mac, requestType=get: the unit's feed list (ROOT/feeds.json, by unit id).
 POST /rscommands  requestType=get: ROOT/rscommands/UNITID.json;
                   requestType=update, type=monitor_log: rsMonitorJSON saved as DATA/monitor_log/UNITID.json.
@@ -29,38 +30,38 @@ def load(name, default):
         return default
 
 
-units = load("units.json", {})  # MAC -> unit id
+units = load("units.json", {})  # MAC -> the unit's record (unitId, displayName, location, ...)
 
 
 def fail(message):
     return {"success": False, "message": message}
 
 
-def register(form):
+def register(form, client):
     mac = form.get("mac", "").strip().upper()
     if not mac:
         return fail("Registration needs the unit's MAC address")
     with lock:
         if mac not in units:
-            units[mac] = max(units.values(), default=0) + 1
-        return {"success": True, "unitId": units[mac]}
+            units[mac] = {"unitId": max((u["unitId"] for u in units.values()), default=0) + 1}
+        return dict(units[mac], success=True, externalIP=client)
 
 
 def unit_of(form):
     """The unit id when unitID and mac name a registered unit, else None."""
     unit = form.get("unitID", "")
     mac = form.get("mac", "").strip().upper()
-    return unit if units.get(mac) is not None and str(units[mac]) == unit else None
+    return unit if mac in units and str(units[mac]["unitId"]) == unit else None
 
 
-def feeds(form):
+def feeds(form, _client):
     unit = unit_of(form)
     if unit is None:
         return fail("Unit %s is not registered with MAC '%s'" % (form.get("unitID", ""), form.get("mac", "")))
     return load("feeds.json", {}).get(unit, [])
 
 
-def rscommands(form):
+def rscommands(form, _client):
     unit = unit_of(form)
     if unit is None:
         return fail("Unit %s is not registered with MAC '%s'" % (form.get("unitID", ""), form.get("mac", "")))
@@ -93,7 +94,7 @@ class Handler(SimpleHTTPRequestHandler):
             return self.send_error(404)
         body = self.rfile.read(int(self.headers.get("Content-Length", 0))).decode()
         form = {k: v[0] for k, v in parse_qs(body, keep_blank_values=True).items()}
-        self.answer(200, json.dumps(handler(form)).encode(), "application/json")
+        self.answer(200, json.dumps(handler(form, self.client_address[0])).encode(), "application/json")
 
     def answer(self, status, data, kind):
         self.send_response(status)
