@@ -5,13 +5,12 @@
 import argparse, socket, threading
 
 ap = argparse.ArgumentParser()
-ap.add_argument("--port", type=int, default=2323)
 ap.add_argument("--name", default=socket.gethostname())
 ap.add_argument("--password")
 ap.add_argument("--offline", action="store_true")
 ap.add_argument("requests", nargs="*", help="pending requests")
 opt = ap.parse_args()
-pending, sent = list(opt.requests), []
+pending = list(opt.requests)
 IAC, WILL, SGA, ECHO = 255, 251, 3, 1
 
 
@@ -41,14 +40,8 @@ def answer(cmd):
         if opt.offline:
             return "Push requests command failed: no server connection"
         n = len(pending)
-        sent.extend(pending)
         pending.clear()
         return "Push requests command completed (%d sent)" % n
-    if cmd.startswith("request "):
-        pending.append(cmd[8:])
-        return "Request queued (%d pending)" % len(pending)
-    if cmd == "help":
-        return "Commands: clear, push, request TEXT, help, exit"
     return "Unknown command: " + cmd
 
 
@@ -63,8 +56,6 @@ def session(conn):
                 logged_in = cmd == opt.password
                 conn.sendall(prompt if logged_in else b"Wrong password\r\nPassword: ")
                 continue
-            if cmd == "exit":
-                return
             if cmd:
                 conn.sendall((answer(cmd) + "\r\n").encode())
             conn.sendall(prompt)
@@ -72,9 +63,9 @@ def session(conn):
 
 srv = socket.socket()
 srv.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
-srv.bind(("127.0.0.1", opt.port))
+srv.bind(("127.0.0.1", 2323))
 srv.listen()
-print("listening on 127.0.0.1:%d" % opt.port, flush=True)
+print("listening on 127.0.0.1:2323", flush=True)
 while True:
     c, _ = srv.accept()
     threading.Thread(target=session, args=(c,), daemon=True).start()

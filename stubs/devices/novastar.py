@@ -38,10 +38,9 @@ def answer(req):
                     f.write("brightness %d\n" % brightness)
             return reply(req, 0)
         return reply(req, 0, bytes([brightness]))
-    if req[3] == 0x32 and reg in (0, 0x0A000000):
+    if req[3] == 0x32 and reg == 0:
         if output < len(cards) and card < cards[output]:
-            # run status (temperature valid, 30.0 C), temperature in half degrees, -, voltage valid 5.0 V
-            return reply(req, 0, bytes([0x80, 60, 0, 0x80 + 50])[:size])
+            return reply(req, 0, bytes(size))
         return reply(req, 1)
     return reply(req, 4)
 

@@ -2,7 +2,7 @@
 # the frames as the screen does (check codes, screen id), keeps its power and input state and
 # answers in its protocol. Serial: frames on stdin, replies on stdout (socat joins them to a pty).
 # LAN: --tcp PORT on 127.0.0.1. --log FILE gets "rx HEX" / "tx HEX" lines.
-import argparse, os, socket, sys
+import argparse, os, socket
 
 ap = argparse.ArgumentParser()
 ap.add_argument("protocol", choices=["nec", "samsung", "mitsubishi", "esprit", "lg"])

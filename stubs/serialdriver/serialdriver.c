@@ -1,8 +1,7 @@
 // Stand-in for the unit's serial port driver: preloaded (LD_PRELOAD) into the service, it lets
 // Mono's SerialPort use socat pty pairs as serial ports. Ptys have no modem lines, so the modem
-// line ioctls (TIOCM*) succeed with DSR/CTS/CD up instead of failing with ENOTTY; ptys drop the
-// parity bit (glibc then reports EINVAL), so the parity a port is set to is kept here and read
-// back as from a UART. When
+// line ioctls (TIOCMGET/TIOCMSET) succeed with DSR/CTS/CD up instead of failing with ENOTTY; ptys
+// drop the parity bit (glibc then reports EINVAL), so a setting with parity counts as set. When
 // SERIAL_DEVICES_DIR names a folder, the machine's serial ports (/dev/ttyS*, ttyUSB*, ttyACM*)
 // are the entries of that folder (links to ptys) and no real serial device is listed or opened.
 #define _GNU_SOURCE
@@ -25,7 +24,7 @@ int ioctl(int fd, unsigned long req, ...) {
     REAL(ioctl);
     va_list ap; va_start(ap, req); void *arg = va_arg(ap, void *); va_end(ap);
     int r = real_ioctl(fd, req, arg);
-    if (r == -1 && errno == ENOTTY && (req == TIOCMGET || req == TIOCMSET || req == TIOCMBIS || req == TIOCMBIC)) {
+    if (r == -1 && errno == ENOTTY && (req == TIOCMGET || req == TIOCMSET)) {
         if (req == TIOCMGET && arg) *(int *)arg = TIOCM_DSR | TIOCM_CTS | TIOCM_CD;
         errno = 0;
         return 0;
@@ -45,27 +44,11 @@ static const char *map_path(const char *path, char *buf, size_t size) {
     return buf;
 }
 
-/* The parity bits last set on each descriptor (0 = none set). */
-#define PARITY (PARENB | PARODD | CMSPAR)
-static tcflag_t parity[4096];
-
-static int opened(int fd) {
-    if (fd >= 0 && fd < 4096) parity[fd] = 0;
-    return fd;
-}
-
 int open(const char *path, int flags, ...) {
     REAL(open);
     va_list ap; va_start(ap, flags); mode_t mode = va_arg(ap, mode_t); va_end(ap);
     char buf[4096];
-    return opened(real_open(map_path(path, buf, sizeof buf), flags, mode));
-}
-
-int open64(const char *path, int flags, ...) {
-    REAL(open64);
-    va_list ap; va_start(ap, flags); mode_t mode = va_arg(ap, mode_t); va_end(ap);
-    char buf[4096];
-    return opened(real_open64(map_path(path, buf, sizeof buf), flags, mode));
+    return real_open(map_path(path, buf, sizeof buf), flags, mode);
 }
 
 int tcsetattr(int fd, int when, const struct termios *t) {
@@ -73,14 +56,6 @@ int tcsetattr(int fd, int when, const struct termios *t) {
     int r = real_tcsetattr(fd, when, t);
     /* glibc reports EINVAL when the pty dropped PARENB; everything else was set. */
     if (r == -1 && errno == EINVAL && (t->c_cflag & PARENB)) r = 0;
-    if (r == 0 && fd >= 0 && fd < 4096) parity[fd] = t->c_cflag & PARITY;
-    return r;
-}
-
-int tcgetattr(int fd, struct termios *t) {
-    REAL(tcgetattr);
-    int r = real_tcgetattr(fd, t);
-    if (r == 0 && fd >= 0 && fd < 4096 && parity[fd]) t->c_cflag = (t->c_cflag & ~PARITY) | parity[fd];
     return r;
 }
 
@@ -88,18 +63,6 @@ int stat(const char *path, struct stat *st) {
     REAL(stat);
     char buf[4096];
     return real_stat(map_path(path, buf, sizeof buf), st);
-}
-
-int lstat(const char *path, struct stat *st) {
-    REAL(lstat);
-    char buf[4096];
-    return real_lstat(map_path(path, buf, sizeof buf), st);
-}
-
-int access(const char *path, int mode) {
-    REAL(access);
-    char buf[4096];
-    return real_access(map_path(path, buf, sizeof buf), mode);
 }
 
 /* A listing of /dev hides the real serial ports and ends with the entries of the folder. */

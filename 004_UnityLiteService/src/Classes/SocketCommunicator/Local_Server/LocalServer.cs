@@ -33,11 +33,6 @@ namespace Unity_Lite_Service.Classes.SocketCommunicator.Local_Server
             }
         }
 
-        public void Stop()
-        {
-            listener.Stop();
-        }
-
         private void AcceptClients()
         {
             try
