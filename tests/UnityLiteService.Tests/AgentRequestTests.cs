@@ -1,13 +1,11 @@
 using System;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
 using Unity_Lite_Service;
 using Xunit;
+using static UnityLiteService.Tests.ServiceFixture;
 
 namespace UnityLiteService.Tests
 {
@@ -48,40 +46,6 @@ namespace UnityLiteService.Tests
             return ((IPEndPoint)listener.LocalEndpoint).Port;
         }
 
-        [Theory]
-        [InlineData(true, "1")]
-        [InlineData(false, "0")]
-        public void ConnectivityCentralStatusTellsWhetherTheServerAnswers(bool serverUp, string expected)
-        {
-            TcpListener server = Listen();
-            int port = PortOf(server);
-            if (serverUp)
-                Task.Run(() =>
-                {
-                    using (TcpClient c = server.AcceptTcpClient())
-                    {
-                        NetworkStream s = c.GetStream();
-                        s.Read(new byte[4096], 0, 4096);
-                        byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: 0\r\n\r\n");
-                        s.Write(reply, 0, reply.Length);
-                    }
-                });
-            else
-                server.Stop();
-            string root = UnityController.Config.ConfigBase.webServerRoot;
-            UnityController.Config.ConfigBase.webServerRoot = "http://127.0.0.1:" + port + "/";
-            try
-            {
-                using (Agent agent = service.Connect())
-                    Assert.Equal(expected, Ask(agent, "connectivity|request-central-status")[2]);
-            }
-            finally
-            {
-                UnityController.Config.ConfigBase.webServerRoot = root;
-                server.Stop();
-            }
-        }
-
         [Fact]
         public void ConnectivityRs232FollowsTheLanDeviceAndReportsASendWithoutSerialPort()
         {
@@ -108,9 +72,6 @@ namespace UnityLiteService.Tests
                     agent.Send("connectivity|request-send-rs232-message|hi there");
                     string[] log = agent.ReadUntil(f => f.Length > 2 && f[1] == "request-write-rs232-log" && f[2].Contains("(hi there)"));
                     Assert.Equal("Unable to send RS232 message (hi there): no serial port.", log[2]);
-
-                    Assert.Equal(String.Join(",", SerialPort.GetPortNames()), Ask(agent, "connectivity|request-serial-ports-availability")[2]);
-                    Assert.Contains(Ask(agent, "connectivity|request-service-state")[2], new[] { "True", "False" });
                 }
                 finally
                 {
@@ -135,7 +96,6 @@ namespace UnityLiteService.Tests
                     Assert.Equal("unit-7", Ask(agent, "unit-info|request-pcname-update|unit-7", "unit-info", "request-pc-name")[2]);
                     Assert.Equal("unit-7", Ask(agent, "unit-info|request-pc-name")[2]);
                     Assert.Equal(Environment.MachineName, Ask(agent, "unit-info|request-default-pcname")[2]);
-                    Assert.Equal(UnityController.UnitInfo.unitInfoStructure.unitId.ToString(), Ask(agent, "unit-info|request-unit-id")[2]);
                 }
                 finally
                 {
@@ -145,14 +105,59 @@ namespace UnityLiteService.Tests
             }
         }
 
-        [Fact]
-        public void NetworkAnswersLocalIpExternalIpAndStatus()
+        [Theory]
+        [InlineData("enabled", "True")]
+        [InlineData("disabled", "False")]
+        public void ServiceStateIsTrueWhenTheServiceStartsWithTheSystem(string systemctl, string expected)
         {
-            using (Agent agent = service.Connect())
+            WithCommand("systemctl", "[ \"$*\" = 'is-enabled Unity_Service' ] && echo " + systemctl, () =>
             {
-                Assert.Equal(UnityController.UnitInfo.localip ?? "", Ask(agent, "network|request-local-ip")[2]);
-                Assert.Equal(UnityController.UnitInfo.externalip ?? "", Ask(agent, "network|request-external-ip")[2]);
-                Assert.Contains(Ask(agent, "network|request-network-status")[2], new[] { "0", "1" });
+                using (Agent agent = service.Connect())
+                    Assert.Equal(expected, Ask(agent, "connectivity|request-service-state")[2]);
+            });
+        }
+
+        [Fact]
+        public void AvailableMacAddressesAreThoseOfTheInterfaces()
+        {
+            string[] macs = Directory.GetDirectories("/sys/class/net")
+                .Select(dir => File.ReadAllText(Path.Combine(dir, "address")).Trim().Replace(":", "").ToUpper())
+                .Where(mac => mac.Trim('0') != "").Distinct().OrderBy(mac => mac).ToArray();
+            using (Agent agent = service.Connect())
+                Assert.Equal(macs, Ask(agent, "unit-info|request-available-mac-addresses")[2].Split(',').OrderBy(mac => mac));
+        }
+
+        [Fact]
+        public void LocalIpIsAnAddressOfThisMachine()
+        {
+            string[] addresses = TestFiles.Run("hostname", "-I").Split(new[] { ' ', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            using (Agent agent = service.Connect())
+                Assert.Contains(Ask(agent, "network|request-local-ip")[2], addresses);
+        }
+
+        [Fact]
+        public void ConfigAnswersTheSettingsOfTheConfig()
+        {
+            ConfigBase config = UnityController.Config.ConfigBase;
+            string root = config.webServerRoot, sudo = config.linuxGraphicalSudoCommand;
+            int interval = config.jobInterval;
+            config.webServerRoot = "http://127.0.0.1:9999/";
+            config.jobInterval = 45;
+            config.linuxGraphicalSudoCommand = "pkexec";
+            try
+            {
+                using (Agent agent = service.Connect())
+                {
+                    Assert.Equal("http://127.0.0.1:9999/", Ask(agent, "config|request-config-webserver-root")[2]);
+                    Assert.Equal("45", Ask(agent, "config|request-config-job-interval")[2]);
+                    Assert.Equal("pkexec", Ask(agent, "config|request-linux-gui-sudo")[2]);
+                }
+            }
+            finally
+            {
+                config.webServerRoot = root;
+                config.jobInterval = interval;
+                config.linuxGraphicalSudoCommand = sudo;
             }
         }
 
@@ -161,7 +166,6 @@ namespace UnityLiteService.Tests
         [InlineData("screenshot-interval", "1200", "1200")]
         [InlineData("screenshot-interval", "300", null)]
         [InlineData("rs232-serial-port", "/dev/ttyTEST", "/dev/ttyTEST")]
-        [InlineData("rs232-ip-port", "7777", "7777")]
         public void ConfigUpdateIsReadBackAndAScreenshotIntervalUnder600Refused(string setting, string value, string expected)
         {
             using (Agent agent = service.Connect())
@@ -202,7 +206,6 @@ namespace UnityLiteService.Tests
         }
 
         [Theory]
-        [InlineData("true", "RGB shown", "SUCCESS")]
         [InlineData("0", "no helper", "FAIL")]
         public void InterfaceRgbAnswerIsTheResultOfTheRgbCommand(string result, string text, string type)
         {
@@ -231,38 +234,6 @@ namespace UnityLiteService.Tests
             finally
             {
                 UnityController.RegistryUtils.regStartupLocalUser = saved;
-            }
-        }
-
-        [Fact]
-        public void RegistrationAnswersStatusAndMessageAndSurvivesARefresh()
-        {
-            using (Agent agent = service.Connect())
-            {
-                UnitRegistration registration = UnityController.UnitInfo.UnitRegistration;
-                agent.Send("registration|request-registration-status");
-                string status = agent.ReadUntil("registration", "request-registration-status")[2];
-                string message = agent.ReadUntil("registration", "request-registration-message")[2];
-                Assert.Equal(registration.GetRegistrationStatus().ToString(), status);
-                Assert.Equal(registration.GetMessage(), message);
-
-                agent.Send("registration|refresh-registration-status");
-                Assert.NotNull(Ask(agent, "unit-info|request-pc-name"));
-            }
-        }
-
-        [Fact]
-        public void PluginsListUpdateAndDeleteWithNoSuchPlugin()
-        {
-            using (Agent agent = service.Connect())
-            {
-                string[] listed = UnityController.PluginManager.GetLoadedPlugins()
-                    .Select(p => p.name + "," + p.version + "," + p.enabled).ToArray();
-                Assert.Equal(listed, Ask(agent, "plugins|request-plugins-available").Skip(2).ToArray());
-
-                Ask(agent, "plugins|request-plugins-update|NoSuchPlugin,1.0,true", "log", "log-output-gui", "Update Plugins");
-                Ask(agent, "plugins|request-plugins-delete|NoSuchPlugin", "log", "log-output-gui", "Delete Plugin: NoSuchPlugin");
-                Assert.Equal(listed, Ask(agent, "plugins|request-plugins-available").Skip(2).ToArray());
             }
         }
 

@@ -1,39 +1,48 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace UnityLiteService.Tests
 {
     public class ComPortTestTests
     {
+        /// <summary>
+        /// Started as the README says: from 001_ComPortTest, standing for drive D:, with the powershell stand-in first
+        /// on PATH (pwsh, the dotnet tool, runs PS-Scripts/InstalledPrograms.ps1).
+        /// </summary>
         [Fact]
         public void ComPortTestPrintsEveryInstalledProgramAndTheCount()
         {
-            // A powershell of the test's own, first on PATH.
-            string bin = Path.Combine(Path.GetTempPath(), "comporttest-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(bin);
-            File.WriteAllText(Path.Combine(bin, "powershell"), "#!/bin/sh\necho 'Alpha 1.0'\necho 'Beta 2.0'\n");
-            Process.Start("chmod", "+x " + Path.Combine(bin, "powershell")).WaitForExit();
-
-            // Started as the README says: from 001_ComPortTest, which holds D:/PS-Scripts/InstalledPrograms.ps1.
-            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ComPortTest.exe") + "\"")
+            string dir = Path.Combine(SourceTree.Dir, "001_ComPortTest"), drive = Path.Combine(dir, "D:");
+            bool linked = !File.Exists(drive) && !Directory.Exists(drive);
+            if (linked) Process.Start("ln", "-s . \"" + drive + "\"").WaitForExit();
+            var start = new ProcessStartInfo("mono", "bin/Debug/net48/ComPortTest.exe")
             {
-                WorkingDirectory = Path.Combine(SourceTree.Dir, "001_ComPortTest"),
+                WorkingDirectory = dir,
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardInput = true
             };
-            start.EnvironmentVariables["PATH"] = bin + ":" + Environment.GetEnvironmentVariable("PATH");
+            start.EnvironmentVariables["PATH"] = Path.Combine(SourceTree.Dir, "stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH");
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            using (Process process = Process.Start(start))
+            try
             {
-                process.StandardInput.Close();
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit(30000);
-                Directory.Delete(bin, true);
+                using (Process process = Process.Start(start))
+                {
+                    process.StandardInput.Close();
+                    string output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit(30000);
 
-                Assert.Equal("Alpha 1.0\nBeta 2.0\n2 Programs installed.\n", output);
+                    string[] packages = TestFiles.Run("dpkg-query", "-W").Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries)
+                        .Select(line => line.Replace('\t', ' ')).ToArray();
+                    Assert.Equal(string.Concat(packages.Select(p => p + "\n")) + packages.Length + " Programs installed.\n", output);
+                }
+            }
+            finally
+            {
+                if (linked) Process.Start("rm", "\"" + drive + "\"").WaitForExit();
             }
         }
     }

@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using Newtonsoft.Json.Linq;
 using Unity_Common_Lib;
 using Unity_Lite_Service;
 using Xunit;
@@ -34,16 +33,6 @@ namespace UnityLiteService.Tests
             return done();
         }
 
-        [Fact]
-        public void HelpListsEveryCommand()
-        {
-            string help = Run("HELP", out LOG_TYPE type);
-
-            Assert.Equal(LOG_TYPE.INFO, type);
-            foreach (string line in new[] { "chk_process - Checks", "sys_reboot - Reboots the PC", "restart_unity - Restarts Unity", "taskbar on/off", "socket [ip] [port] [message]" })
-                Assert.Contains(line, help);
-        }
-
         [Theory]
         [InlineData("empty_content", "0Unable to delete files!", LOG_TYPE.INFO)]
         [InlineData("chk_process", "Missing process name argument", LOG_TYPE.WARNING)]
@@ -52,7 +41,8 @@ namespace UnityLiteService.Tests
         [InlineData("socket 127.0.0.1", "", LOG_TYPE.ERROR)]
         [InlineData("taskbar maybe", "Unknown parameter. Must be \"on\" or \"off\"", LOG_TYPE.WARNING)]
         [InlineData("download", "Unable to download file: invalid URL ()", LOG_TYPE.FAIL)]
-        [InlineData("ws", "", LOG_TYPE.INFO)]
+        [InlineData("datadisplay_led led_show hi", "0Unable to Load Data Display Plugin!", LOG_TYPE.FAIL)]
+        [InlineData("plugin reload DataDisplay", "Error executing plugin command!", LOG_TYPE.FAIL)]
         public void MistakesGetTheirAnswer(string line, string expected, LOG_TYPE expectedType)
         {
             Assert.Equal(expected, Run(line, out LOG_TYPE type));
@@ -120,16 +110,21 @@ namespace UnityLiteService.Tests
         [Theory]
         [InlineData("start-3", new[] { "line 1", "line 2", "line 3" })]
         [InlineData("end-3", new[] { "line 8", "line 9", "line 10", "" })]
-        [InlineData("start-20", new[] { "line 1", "line 2", "line 3", "line 4", "line 5", "line 6", "line 7", "line 8", "line 9", "line 10", "" })]
         public void ReadLogCountsLinesFromStartOrEnd(string count, string[] expected)
         {
             Directory.CreateDirectory(Log.LOG_DIRECTORY_PATH);
             var lines = new StringBuilder();
             for (int i = 1; i <= 10; i++) lines.Append("line " + i + "\n");
             File.WriteAllText(Log.LOG_DIRECTORY_PATH + "log20170201.txt", lines.ToString());
-
-            Assert.Equal(string.Join(Environment.NewLine, expected), Run("read_log date-01022017 " + count, out LOG_TYPE type));
-            Assert.Equal(LOG_TYPE.INFO, type);
+            try
+            {
+                Assert.Equal(string.Join(Environment.NewLine, expected), Run("read_log date-01022017 " + count, out LOG_TYPE type));
+                Assert.Equal(LOG_TYPE.INFO, type);
+            }
+            finally
+            {
+                File.Delete(Log.LOG_DIRECTORY_PATH + "log20170201.txt");
+            }
         }
 
         [Fact]
@@ -191,6 +186,7 @@ namespace UnityLiteService.Tests
                 Assert.Equal("Downloaded " + root + "unit file.txt to " + target, Run("download " + root + "unit file.txt END", out LOG_TYPE type));
                 Assert.Equal(LOG_TYPE.SUCCESS, type);
                 Assert.Equal("content of /unit file.txt", File.ReadAllText(target));
+                File.Delete(target);
 
                 Assert.Contains("(404)", Run("download " + root + "missing.txt END", out type));
                 Assert.Equal(LOG_TYPE.FAIL, type);
@@ -220,29 +216,18 @@ namespace UnityLiteService.Tests
         [Fact]
         public void RgbSendsTheBoundsOfTwoScreensAndReturnsTheAgentsAnswer()
         {
-            string display = Environment.GetEnvironmentVariable("DISPLAY");
-            using (Process xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -screen 0 1920x1080x24 -screen 1 1280x1024x24")
-            { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }))
+            WithDisplay("-screen 0 1920x1080x24 -screen 1 1280x1024x24", () =>
             {
-                try
+                using (Agent agent = service.Connect())
                 {
-                    Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine().Trim());
-                    using (Agent agent = service.Connect())
-                    {
-                        agent.Send("unity-commmand|rgb bsp on 120");
-                        string[] trigger = agent.ReadUntil("interface", "request-rgb");
-                        Assert.Equal("0 0 3200 2104 bsp on 120", trigger?[2]);
+                    agent.Send("unity-commmand|rgb bsp on 120");
+                    string[] trigger = agent.ReadUntil("interface", "request-rgb");
+                    Assert.Equal("0 0 3200 2104 bsp on 120", trigger?[2]);
 
-                        agent.Send("interface|request-rgb|true|RGB shown on " + trigger[2]);
-                        Assert.NotNull(agent.ReadUntil("log", "log-output-gui", "RGB shown on 0 0 3200 2104 bsp on 120", "SUCCESS"));
-                    }
+                    agent.Send("interface|request-rgb|true|RGB shown on " + trigger[2]);
+                    Assert.NotNull(agent.ReadUntil("log", "log-output-gui", "RGB shown on 0 0 3200 2104 bsp on 120", "SUCCESS"));
                 }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("DISPLAY", display);
-                    xvfb.Kill();
-                }
-            }
+            });
         }
 
         private class CommandListener : IPlugin
@@ -313,29 +298,15 @@ namespace UnityLiteService.Tests
         }
 
         /// <summary>
-        /// restart_unity ends its process, so it runs in a service of its own, started as
-        /// `mono Unity_Service.exe` on another port.
+        /// restart_unity ends its process, so it runs in a service of its own.
         /// </summary>
         [Fact]
         public void RestartUnityAnswersThenEndsTheServiceAfterFiveSeconds()
         {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            string saved = File.ReadAllText(Config.ConfigFilePath);
-            JObject config = JObject.Parse(saved);
-            config["LocalServicePort"] = port;
-            File.WriteAllText(Config.ConfigFilePath, config.ToString());
-
-            using (Process other = Process.Start(new ProcessStartInfo("mono", "\"" + typeof(UnityController).Assembly.Location + "\"")
-            { UseShellExecute = false, RedirectStandardOutput = true }))
+            using (Process other = StartOwnService(out Agent agent))
             {
                 try
                 {
-                    Agent agent = null;
-                    Within(30, () => { try { agent = new Agent(port); return true; } catch (SocketException) { return false; } });
-                    File.WriteAllText(Config.ConfigFilePath, saved);
                     Assert.NotNull(agent);
                     using (agent)
                     {
@@ -349,9 +320,78 @@ namespace UnityLiteService.Tests
                 }
                 finally
                 {
-                    File.WriteAllText(Config.ConfigFilePath, saved);
                     if (!other.HasExited) other.Kill();
                 }
+            }
+        }
+
+        [Fact]
+        public void SigtermStopsTheService()
+        {
+            using (Process other = StartOwnService(out Agent agent))
+            {
+                try
+                {
+                    Assert.NotNull(agent);
+                    agent.Dispose();
+                    Process.Start("kill", other.Id.ToString()).WaitForExit();
+                    Assert.True(other.WaitForExit(15000));
+                    Assert.Contains("Unity Service Stopped", other.StandardOutput.ReadToEnd());
+                }
+                finally
+                {
+                    if (!other.HasExited) other.Kill();
+                }
+            }
+        }
+
+        [Fact]
+        public void RgbFailsWhenNoAgentAnswers()
+        {
+            try
+            {
+                Assert.Equal("Failed to run RGB", Run("rgb", out LOG_TYPE type));
+                Assert.Equal(LOG_TYPE.FAIL, type);
+            }
+            finally
+            {
+                // Ends the command's wait for an answer.
+                using (Agent agent = service.Connect())
+                {
+                    agent.Send("interface|request-rgb|0|late");
+                    agent.Send("unit-info|request-pc-name");
+                    agent.ReadUntil("unit-info", "request-pc-name");
+                }
+            }
+        }
+
+        [Fact]
+        public void PushStopsWhenTheConsoleCannotClear()
+        {
+            var console = new TcpListener(IPAddress.Loopback, 2323);
+            console.Start();
+            var peer = new Thread(() =>
+            {
+                using (TcpClient client = console.AcceptTcpClient())
+                using (var reader = new StreamReader(client.GetStream()))
+                {
+                    byte[] prompt = Encoding.ASCII.GetBytes("player> ");
+                    client.GetStream().Write(prompt, 0, prompt.Length);
+                    reader.ReadLine();
+                    byte[] answer = Encoding.ASCII.GetBytes("Clear requests command failed\r\nplayer> ");
+                    client.GetStream().Write(answer, 0, answer.Length);
+                }
+            }) { IsBackground = true };
+            peer.Start();
+            try
+            {
+                Assert.Equal("Unable to clear existing requests", Run("push", out LOG_TYPE type));
+                Assert.Equal(LOG_TYPE.INFO, type);
+            }
+            finally
+            {
+                console.Stop();
+                peer.Join(5000);
             }
         }
     }

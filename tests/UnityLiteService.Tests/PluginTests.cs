@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Unity_Common_Lib;
 using Unity_Lite_Service;
@@ -11,7 +12,7 @@ namespace UnityLiteService.Tests
     /// Plugins from the stand-in server's repository: the DataDisplay stand-in (Plugins_DataDisplay.dll, keyword led_show).
     /// </summary>
     [Collection("service")]
-    public class PluginTests
+    public class PluginTests : IDisposable
     {
         private static readonly string Dll = PluginManager.PLUGIN_STORE_PATH + "Plugins_DataDisplay.dll";
         private readonly ServiceFixture service;
@@ -21,6 +22,11 @@ namespace UnityLiteService.Tests
         {
             this.service = service;
             this.server = server;
+        }
+
+        public void Dispose()
+        {
+            Run("plugin uninstall DataDisplay", out _);
         }
 
         private static void Install(bool enabled)

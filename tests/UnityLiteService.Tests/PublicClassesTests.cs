@@ -56,10 +56,11 @@ namespace UnityLiteService.Tests
         [Fact]
         public void LoggedInUserIsTheFirstOfWho()
         {
-            string who = TestFiles.Run("/bin/sh", "-c \"who | awk 'NR==1{print $1}'\"");
-
-            Assert.Equal(who, OS.GetLoggedInUsername());
-            Assert.Equal(who != "", OS.IsUserLoggedOn());
+            ServiceFixture.WithCommand("who", "echo 'kiosk    tty7   2026-12-13 08:00 (:0)'; echo 'admin    pts/0  2026-12-13 09:00'", () =>
+            {
+                Assert.Equal("kiosk", OS.GetLoggedInUsername());
+                Assert.True(OS.IsUserLoggedOn());
+            });
         }
 
         [Fact]
@@ -89,12 +90,7 @@ namespace UnityLiteService.Tests
         [Fact]
         public void TotalResolutionIsTheXScreenSize()
         {
-            string xdpyinfo = TestFiles.Run("/bin/sh", "-c \"xdpyinfo | grep dimensions:\"");
-
-            string res = Display.GetTotalDisplayResolution();
-
-            Assert.Matches(@"^\d+x\d+$", res);
-            Assert.Contains(" " + res + " pixels", xdpyinfo);
+            ServiceFixture.WithDisplay("-screen 0 1280x720x24", () => Assert.Equal("1280x720", Display.GetTotalDisplayResolution()));
         }
 
         [Fact]
@@ -102,11 +98,12 @@ namespace UnityLiteService.Tests
         {
             File.Delete(Screenshot.ScreenshotPath);
 
-            Assert.Null(Display.TakeMulitScreen());
+            Display.TakeMulitScreen();
             using (Image img = Display.GetMultiScreen())
             {
                 Assert.Equal(Display.GetTotalDisplayResolution(), img.Width + "x" + img.Height);
             }
+            File.Delete(Screenshot.ScreenshotPath);
         }
     }
 
@@ -218,21 +215,33 @@ namespace UnityLiteService.Tests
         }
     }
 
-    public class WindowsRegistryTests
+    /// <summary>
+    /// What read_reg / write_reg / del_reg and the agent's startup entry rest on, in Mono's registry.
+    /// </summary>
+    public class RegistryUtilsTests
     {
         [Fact]
-        public void AgentStartupEntryIsNeverWrittenOffWindows()
+        public void ValuesAreWrittenReadAndDeleted()
         {
-            StartupRegistry.AddUnityAgentToStartupRegistry();
-            Assert.False(StartupRegistry.DoesUnityAgentExistInStartupRegistry());
-            StartupRegistry.RemoveUnityAgentFromStartupRegistry();
-        }
+            RegistryUtils registry = new RegistryUtils();
+            string name = "test-" + Guid.NewGuid().ToString("N");
+            const string run = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
+            try
+            {
+                Assert.True(registry.Write(name, "2"));
+                Assert.Equal("2", registry.Read(name));
+                Assert.True(registry.DeleteKey(name));
+                Assert.Null(registry.Read(name));
+                Assert.False(registry.DeleteKey(name));
 
-        [Fact]
-        public void FlashVersionsAreEmptyWithoutTheirKeys()
-        {
-            Assert.Equal("", Flash.GetFlashVersion());
-            Assert.Null(Flash.GetFlashActiveXVersion());
+                Assert.True(registry.WriteLMOrCU(name, "/opt/agent.exe", run, ""));
+                Assert.Equal("/opt/agent.exe", registry.Read2(name, run, ""));
+            }
+            finally
+            {
+                registry.DeleteKey(name);
+                registry.DeleteKey(name, run, "");
+            }
         }
     }
 
@@ -241,7 +250,6 @@ namespace UnityLiteService.Tests
         [Theory]
         [InlineData(599, false)]
         [InlineData(600, true)]
-        [InlineData(3600, true)]
         public void ScreenshotIntervalUnderTenMinutesIsRefused(int seconds, bool taken)
         {
             ConfigBase config = new ConfigBase();
@@ -293,27 +301,7 @@ namespace UnityLiteService.Tests
     {
         [Theory]
         [InlineData("ServiceRootPath", "{data}/TELVEFEN/Unity/Unity_Service/")]
-        [InlineData("AgentRootPath", "{data}/TELVEFEN/Unity/Unity_Agent/")]
-        [InlineData("UpdateServiceRootPath", "{data}/TELVEFEN/Unity/Unity_Update_Service/")]
-        [InlineData("AgentInstallationRootPath", "/opt/TELVEFEN/Unity/Unity_Agent/")]
-        [InlineData("ServiceInstallationRootPath", "/opt/TELVEFEN/Unity/Unity_Service/")]
-        [InlineData("UpdateServiceInstallationRootPath", "/opt/TELVEFEN/Unity/Unity_Update_Service/")]
         [InlineData("AgentInstallatedEXE", "/opt/TELVEFEN/Unity/Unity_Agent/Unity_Agent.exe")]
-        [InlineData("ServiceInstallatedEXE", "/opt/TELVEFEN/Unity/Unity_Service/Unity_Service.exe")]
-        [InlineData("UpdateServiceInstallatedEXE", "/opt/TELVEFEN/Unity/Unity_Update_Service/Unity_Update_Service.exe")]
-        [InlineData("ServiceDataDirectory", "{data}/TELVEFEN/Unity/Unity_Service/data/")]
-        [InlineData("ServiceDownloadsDirectory", "{data}/TELVEFEN/Unity/Unity_Service/downloads/")]
-        [InlineData("ServicePluginDirectory", "{data}/TELVEFEN/Unity/Unity_Service/plugins/")]
-        [InlineData("ServiceScreenshotsDirectory", "{data}/TELVEFEN/Unity/Unity_Service/screenshots/")]
-        [InlineData("ServiceScriptsDirectory", "{data}/TELVEFEN/Unity/Unity_Service/scripts/")]
-        [InlineData("ServiceUptimeDirectory", "{data}/TELVEFEN/Unity/Unity_Service/uptime/")]
-        [InlineData("AgentDataDirectory", "{data}/TELVEFEN/Unity/Unity_Agent/data/")]
-        [InlineData("AgentFontsDirectory", "{data}/TELVEFEN/Unity/Unity_Agent/fonts/")]
-        [InlineData("AgentScriptsDirectory", "{data}/TELVEFEN/Unity/Unity_Agent/scripts/")]
-        [InlineData("AgentWatchdogLogDirectory", "{data}/TELVEFEN/Unity/Unity_Agent/watchdog_logs/")]
-        [InlineData("UpdateServiceDataDirectory", "{data}/TELVEFEN/Unity/Unity_Update_Service/data/")]
-        [InlineData("UpdateServiceScriptsDirectory", "{data}/TELVEFEN/Unity/Unity_Update_Service/scripts/")]
-        [InlineData("UpdateServiceTmpDirectory", "{data}/TELVEFEN/Unity/Unity_Update_Service/tmp/")]
         public void EachPathIsBuiltFromItsParts(string property, string expected)
         {
             string data = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using Newtonsoft.Json;
 using RS232_Display_Controller;
 using RS232_Display_Controller.Classes;
 using RS232_Display_Controller.Classes.Monitoring;
-using RS232_Display_Controller.Classes.Structure;
 using RS232_Display_Controller.COMController;
 using RS232_Display_Controller.CommandBuilder;
 using Unity_Common_Lib;
@@ -14,6 +12,7 @@ using Unity_Lite_Service;
 using Unity_Lite_Service.Classes.ControlBoard;
 using Xunit;
 using static UnityLiteService.Tests.ServiceFixture;
+using static UnityLiteService.Tests.CentralServerTests;
 
 namespace UnityLiteService.Tests
 {
@@ -221,60 +220,65 @@ namespace UnityLiteService.Tests
             }
         }
 
+        /// <summary>
+        /// Registration brings unit 7's record (an NEC display), so the link speaks NEC; RSMain downloads the unit's
+        /// power_status task, which finds the screen off, logs it and runs the power_on action, then finds it on.
+        /// </summary>
         [Fact]
-        public void MonitoringTaskComparesTheReplyLogsItAndRunsTheAction()
+        public void MonitoringTaskFromTheServerReachesTheRecordsScreen()
         {
-            using (Device screen = Screen("samsung", "SAMSUNG", "--power off"))
+            using (Device screen = Device.Serial("screen-" + Guid.NewGuid().ToString("N"), "screen.py", "nec --power off"))
             {
-                Run("serial_port_rs " + screen.Port, out _);
+                config.rs232Port = screen.Port;
                 string dataDir = Directory.CreateDirectory(Path.Combine(Device.WorkDir, "rs" + Guid.NewGuid().ToString("N"))).FullName + "/";
-                var task = new RSMonitoringTask { rsCommand = "power_status", monitorId = "1", interval = 60, actionRSCommand = "power_on", expectedResponse = "01" };
-                File.WriteAllText(dataDir + "rscommands.json", JsonConvert.SerializeObject(new RSMainStructure
+                List<RSMonitoringLog> log = null;
+                AsUnit(Mac, 0, CentralServerFixture.Url, () =>
                 {
-                    rsCommands = new List<RSCommand>
+                    Assert.Equal(LOG_TYPE.SUCCESS, Register());
+                    var rsMain = new RSMain(dataDir, CentralServerFixture.Url + "rscommands", UnityController.UnitInfo.unitInfoStructure.unitId, Mac, 3600, 60, 3600);
+                    try
                     {
-                        new RSCommand { unityCommand = "power_status", message = "11 ID 00", fullOrPartial = "Partial" },
-                        new RSCommand { unityCommand = "power_on", message = "AA 11 01 01 01 14", fullOrPartial = "Full" },
-                    },
-                    rsMonitoringTasks = new List<RSMonitoringTask> { task }
-                }));
-                var rsMain = new RSMain(dataDir, "http://127.0.0.1:1/rscommands", 0, "", 3600, 60, 3600);
-                try
-                {
-                    rsMain.rsMonitor.RunRSTask(rsMain.RSData.rsMonitoringTasks[0]);
-                    rsMain.rsMonitor.RunRSTask(rsMain.RSData.rsMonitoringTasks[0]);
-                }
-                finally
-                {
-                    rsMain.rsMonitor.Dispose();
-                }
+                        rsMain.DownloadRSCallback(null);
+                        rsMain.rsMonitor.RunRSTask(rsMain.RSData.rsMonitoringTasks[0]);
+                        rsMain.rsMonitor.RunRSTask(rsMain.RSData.rsMonitoringTasks[0]);
+                    }
+                    finally
+                    {
+                        rsMain.rsMonitor.Dispose();
+                    }
+                    log = (List<RSMonitoringLog>)typeof(RSMonitor)
+                        .GetField("rsMonitorLog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(rsMain.rsMonitor);
+                });
 
-                var log = (List<RSMonitoringLog>)typeof(RSMonitor)
-                    .GetField("rsMonitorLog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(rsMain.rsMonitor);
-                Assert.Equal(new[] { "FAILED 00", "OK 01" }, log.ConvertAll(l => l.status + " " + l.commandResponse));
-                Assert.Equal("SAMSUNG", log[0].displayName);
-                Assert.Contains("AA1101010114", screen.Received);
+                Assert.Equal(new[] { "NEC FAILED", "NEC OK" }, log.ConvertAll(l => l.displayName + " " + l.status));
+                Assert.Contains("01304130413043024332303344363030303103730D", screen.Received);
             }
         }
 
-        [Fact]
-        public void ControlBoardKeepsTheNovastarControllerAtTheSetBrightness()
+        private static LOG_TYPE Register()
         {
-            var unit = UnityController.UnitInfo.unitInfoStructure;
+            Run("post_info register_only", out LOG_TYPE type);
+            return type;
+        }
+
+        [Fact]
+        public void ControlBoardKeepsTheNovastarControllerAtTheRecordsBrightness()
+        {
             using (Device novastar = Device.Serial("ttyUSB3", "novastar.py", "--brightness 255"))
             {
                 try
                 {
-                    unit.displayBrightnessCurrent = 60;
-                    unit.displayBrightnessEnabled = true;
-                    var board = new ControlBoardInfo();
-                    Assert.True(Device.Wait(() => novastar.LogLines.Length > 0 || RunAgain(board), 15000));
+                    AsUnit(Mac, 0, CentralServerFixture.Url, () =>
+                    {
+                        Assert.Equal(LOG_TYPE.SUCCESS, Register());
+                        var board = new ControlBoardInfo();
+                        Assert.True(Device.Wait(() => novastar.LogLines.Length > 0 || RunAgain(board), 15000));
+                    });
                     Assert.Equal(new[] { "brightness 153" }, novastar.LogLines);
                     Assert.Equal(60, new NovastarCtrl().GetBrightness(NovastarCtrl.controllers[0]));
                 }
                 finally
                 {
-                    unit.displayBrightnessEnabled = false;
                     new NovastarCtrl().Close();
                 }
             }

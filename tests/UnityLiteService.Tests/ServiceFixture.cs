@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using Newtonsoft.Json.Linq;
 using Unity_Common_Lib;
 using Unity_Lite_Service;
 using Xunit;
@@ -20,6 +24,81 @@ namespace UnityLiteService.Tests
         {
             new ServiceHome().Start();
             Port = UnityController.Config.ConfigBase.LocalServicePort;
+        }
+
+        /// <summary>
+        /// Runs the action with a command of the test's own (a shell script) first on PATH.
+        /// </summary>
+        public static void WithCommand(string name, string script, Action action)
+        {
+            string bin = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "unity-bin-" + Guid.NewGuid().ToString("N"))).FullName;
+            File.WriteAllText(Path.Combine(bin, name), "#!/bin/sh\n" + script + "\n");
+            Process.Start("chmod", "+x " + Path.Combine(bin, name)).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                Directory.Delete(bin, true);
+            }
+        }
+
+        /// <summary>
+        /// Runs the action on an X display of the test's own with these screens (Xvfb's -screen arguments).
+        /// </summary>
+        public static void WithDisplay(string screens, Action action)
+        {
+            string display = Environment.GetEnvironmentVariable("DISPLAY");
+            using (Process xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 " + screens)
+            { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }))
+            {
+                try
+                {
+                    Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine().Trim());
+                    action();
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("DISPLAY", display);
+                    xvfb.Kill();
+                }
+            }
+        }
+
+        /// <summary>
+        /// A service of its own, started as `mono Unity_Service.exe` on a free port, and an agent
+        /// connected to it (null when it did not start listening within 30 s).
+        /// </summary>
+        public static Process StartOwnService(out Agent agent)
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            string saved = File.ReadAllText(Config.ConfigFilePath);
+            JObject config = JObject.Parse(saved);
+            config["LocalServicePort"] = port;
+            File.WriteAllText(Config.ConfigFilePath, config.ToString());
+            Process other = Process.Start(new ProcessStartInfo("mono", "\"" + typeof(UnityController).Assembly.Location + "\"")
+            { UseShellExecute = false, RedirectStandardOutput = true });
+            agent = null;
+            try
+            {
+                for (int i = 0; i < 300 && agent == null; i++)
+                {
+                    try { agent = new Agent(port); }
+                    catch (SocketException) { Thread.Sleep(100); }
+                }
+            }
+            finally
+            {
+                File.WriteAllText(Config.ConfigFilePath, saved);
+            }
+            return other;
         }
 
         /// <summary>

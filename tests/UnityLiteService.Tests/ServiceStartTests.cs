@@ -33,13 +33,19 @@ namespace UnityLiteService.Tests
         [Fact]
         public void BundledAppsAreCopiedToTheAppsFolder()
         {
-            string bundled = Path.Combine(Common.GetExecutingDirectoryName(), "apps");
-            Directory.CreateDirectory(bundled);
-            File.WriteAllText(Path.Combine(bundled, "app-test.txt"), "v2");
+            string bundled = Path.Combine(Directory.CreateDirectory(Path.Combine(Common.GetExecutingDirectoryName(), "apps")).FullName, "app-test.txt");
+            File.WriteAllText(bundled, "v2");
+            try
+            {
+                new Apps();
 
-            new Apps();
-
-            Assert.Equal("v2", File.ReadAllText(Config.RootAppsDirectory + "app-test.txt"));
+                Assert.Equal("v2", File.ReadAllText(Config.RootAppsDirectory + "app-test.txt"));
+            }
+            finally
+            {
+                File.Delete(bundled);
+                File.Delete(Config.RootAppsDirectory + "app-test.txt");
+            }
         }
     }
 }
