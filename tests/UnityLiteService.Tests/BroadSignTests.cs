@@ -98,20 +98,23 @@ namespace UnityLiteService.Tests
     public sealed class BroadSignTriggerBinary : IDisposable
     {
         public const string Path = "/opt/broadsign/suite/bsp/bin/bsp";
-        private readonly bool placed;
+        /// <summary>The binary, or its highest folder that was not there.</summary>
+        private readonly string placed;
 
         public BroadSignTriggerBinary()
         {
             if (File.Exists(Path)) return;
+            placed = Path;
+            while (!Directory.Exists(System.IO.Path.GetDirectoryName(placed)))
+                placed = System.IO.Path.GetDirectoryName(placed);
             Directory.CreateDirectory(System.IO.Path.GetDirectoryName(Path));
             File.Copy(System.IO.Path.Combine(SourceTree.Dir, "stubs", "broadsign", "bsp"), Path);
             Process.Start("chmod", "+x " + Path).WaitForExit();
-            placed = true;
         }
 
         public void Dispose()
         {
-            if (placed) File.Delete(Path);
+            if (placed != null) Process.Start("rm", "-rf " + placed).WaitForExit();
         }
     }
 

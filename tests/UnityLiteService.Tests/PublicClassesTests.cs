@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
+using Microsoft.Win32;
 using Unity_Lite_Service;
 using Unity_Lite_Service.Classes.Screenshots;
 using UnityConfig;
@@ -226,6 +227,7 @@ namespace UnityLiteService.Tests
             RegistryUtils registry = new RegistryUtils();
             string name = "test-" + Guid.NewGuid().ToString("N");
             const string run = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
+            string[] created = { Created(@"SOFTWARE\TELVEFEN\Unity"), Created(run) };
             try
             {
                 Assert.True(registry.Write(name, "2"));
@@ -241,7 +243,24 @@ namespace UnityLiteService.Tests
             {
                 registry.DeleteKey(name);
                 registry.DeleteKey(name, run, "");
+                foreach (string key in created.Where(key => key != null))
+                    Registry.LocalMachine.DeleteSubKeyTree(key);
             }
+        }
+
+        /// <summary>
+        /// The highest key of the path in HKLM that is not there yet, or null.
+        /// </summary>
+        private static string Created(string path)
+        {
+            string created = null;
+            for (string key = path; key != ""; key = key.Contains("\\") ? key.Substring(0, key.LastIndexOf('\\')) : "")
+            {
+                using (RegistryKey existing = Registry.LocalMachine.OpenSubKey(key))
+                    if (existing != null) break;
+                created = key;
+            }
+            return created;
         }
     }
 
