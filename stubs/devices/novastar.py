@@ -1,8 +1,7 @@
 # Stand-in for a Novastar LED display controller on a serial port: reads its 55 AA frames (check
 # sum = bytes after the head + 0x5555, low byte first) and answers with AA 55 frames: version,
 # receiving cards per output, and the brightness register it keeps. Frames on stdin, replies on
-# stdout (socat joins them to a pty). --log FILE (made once the stand-in is up) gets "brightness N"
-# whenever it is written.
+# stdout (socat joins them to a pty). --log FILE gets "brightness N" whenever it is written.
 import argparse, os
 
 ap = argparse.ArgumentParser()
@@ -11,8 +10,6 @@ ap.add_argument("--cards", default="1,0,0,0", help="receiving cards on outputs 0
 ap.add_argument("--brightness", type=int, default=255, help="register value 0-255")
 ap.add_argument("--log")
 a = ap.parse_args()
-if a.log:
-    open(a.log, "a").close()
 cards = [int(c) for c in a.cards.split(",")]
 brightness = a.brightness
 

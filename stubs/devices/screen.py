@@ -1,7 +1,7 @@
 # Stand-in for a screen's RS232 / LAN control port (NEC, Samsung, Mitsubishi, Esprit, LG): reads
 # the frames as the screen does (check codes, screen id), keeps its power and input state and
 # answers in its protocol. Serial: frames on stdin, replies on stdout (socat joins them to a pty).
-# LAN: --tcp PORT on 127.0.0.1. --log FILE (made once the stand-in is up) gets "rx HEX" / "tx HEX" lines.
+# LAN: --tcp PORT on 127.0.0.1. --log FILE gets "rx HEX" / "tx HEX" lines.
 import argparse, os, socket
 
 ap = argparse.ArgumentParser()
@@ -11,8 +11,6 @@ ap.add_argument("--power", choices=["on", "off"], default="on")
 ap.add_argument("--tcp", type=int)
 ap.add_argument("--log")
 a = ap.parse_args()
-if a.log:
-    open(a.log, "a").close()
 state = {"power": a.power == "on", "input": 1}
 
 

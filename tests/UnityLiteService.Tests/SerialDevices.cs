@@ -25,6 +25,7 @@ namespace UnityLiteService.Tests
         private Device(string script, string args, string link)
         {
             LogFile = Path.Combine(WorkDir, Guid.NewGuid().ToString("N") + ".log");
+            File.WriteAllText(LogFile, "");
             if (script != "sensorboard.py") args += " --log " + LogFile;
             string command = (Path.Combine(Stubs, "devices", script) + " " + args).Trim();
             var info = link == null
@@ -35,17 +36,14 @@ namespace UnityLiteService.Tests
             Port = link ?? "";
         }
 
-        /// <summary>
-        /// A device on a serial port, once its stand-in is up (its log made). In the scanned folder when name is
-        /// ttyS*/ttyUSB*, else apart.
-        /// </summary>
+        /// <summary>A device on a serial port. In the scanned folder when name is ttyS*/ttyUSB*, else apart.</summary>
         public static Device Serial(string name, string script, string args = "")
         {
             Assert.True(File.ReadAllText("/proc/self/maps").Contains("libserialdriver"),
                 "The serial driver stand-in is not preloaded: run the tests through bash .ci/run.");
             string link = Path.Combine(name.StartsWith("tty") ? DevicesDir : WorkDir, name);
             var device = new Device(script, args, link);
-            Assert.True(Wait(() => File.Exists(link) && (script == "sensorboard.py" || File.Exists(device.LogFile))), "no pty for " + script);
+            Assert.True(Wait(() => File.Exists(link)), "no pty for " + script);
             return device;
         }
 
