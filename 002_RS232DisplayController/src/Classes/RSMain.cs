@@ -319,6 +319,10 @@ namespace RS232_Display_Controller.Classes
                 string message = rs.message;
                 bool result = false;
                 string reqId = "";
+                // Cleared before sending, so a late reply to an earlier command is not taken for
+                // this one and this one's reply, which RSCallback fills in from another thread, is
+                // not wiped out.
+                rsresponse = "";
                 // Only "Full" (any case) sends the message as a complete command; anything else,
                 // including null, goes through SendCommandNew with the monitor id.
                 if (rs.fullOrPartial != null && rs.fullOrPartial.Equals("Full", StringComparison.OrdinalIgnoreCase))
@@ -332,9 +336,6 @@ namespace RS232_Display_Controller.Classes
 
                 if (result == true)
                 {
-                    // Cleared before waiting so a late reply to an earlier command is not taken
-                    // for this one; RSCallback fills it in from another thread.
-                    rsresponse = "";
                     int count = 0;
                     // Polls once a second for at most 5 s; no reply within 5 s counts as a
                     // failure.
