@@ -24,6 +24,9 @@ namespace Unity_Screenshot_Service.Classes.General
                 process.Start();
 
                 string result = "";
+                // Standard error is drained alongside standard output, so a child that fills the
+                // error pipe first cannot block while its output is read.
+                var errorOutput = process.StandardError.ReadToEndAsync();
                 
                 //Wait for our process to complete before exiting this method
                 while (!process.StandardOutput.EndOfStream)
@@ -41,12 +44,13 @@ namespace Unity_Screenshot_Service.Classes.General
 
                 // Error output is appended after all standard output, not interleaved in the order
                 // it was written.
-                while (!process.StandardError.EndOfStream)
+                var error = new System.IO.StringReader(errorOutput.Result);
+                while (error.Peek() != -1)
                 {
                     if (result != "")
                         result += System.Environment.NewLine;
 
-                    result += process.StandardError.ReadLine();
+                    result += error.ReadLine();
                 }
 
                 process.Dispose();

@@ -353,6 +353,11 @@ namespace UnityLiteService.Tests
             string result = TestFiles.Run("/bin/sh", "-c \"echo one; echo oops >&2; echo two\"");
 
             Assert.Equal("one\r\ntwo" + Environment.NewLine + "oops", result);
+
+            // More errors than the pipe holds, written before the output ends.
+            var flood = System.Threading.Tasks.Task.Run(() => TestFiles.Run("/bin/sh", "-c \"printf %100000s x >&2; echo done\""));
+            Assert.True(flood.Wait(20000), "the call hangs");
+            Assert.Equal("done" + Environment.NewLine + new string(' ', 99999) + "x", flood.Result);
         }
 
         [Fact]
