@@ -49,6 +49,7 @@ namespace ComPortTest
             // follows only matters once the stream has already ended.
             string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit(10 * 1000);
+            process.Dispose();
         }
         public static string Bash(string cmd)
         {
@@ -58,8 +59,8 @@ namespace ComPortTest
             {
                 StartInfo = new ProcessStartInfo
                 {
-                    FileName = "dpkg-query",
-                    Arguments = "-l",
+                    FileName = "/bin/bash",
+                    Arguments = "-c \"" + escapedArgs + "\"",
                     RedirectStandardOutput = true,
                     UseShellExecute = false,
                     CreateNoWindow = true,
@@ -76,10 +77,10 @@ namespace ComPortTest
             int cnt = 0;
             foreach (var item in splits)
             {
-                var parts = item.Split('\t').ToList();
-                // Only lines with exactly five tab-separated fields are counted, and fields one
-                // and two are printed for each.
-                if (parts.Count == 5)
+                var parts = item.Split(new[] { ' ' }, 5, StringSplitOptions.RemoveEmptyEntries).ToList();
+                // Only installed ("ii") lines of five space-aligned columns are counted, and
+                // columns one and two (name and version) are printed for each.
+                if (parts.Count == 5 && parts[0] == "ii")
                 {
                     cnt++;
                     Console.WriteLine(parts[1] + " " + parts[2]);
@@ -90,6 +91,7 @@ namespace ComPortTest
             // Waiting after ReadToEnd is safe because the output is already drained, so the child
             // cannot block on a full pipe.
             process.WaitForExit();
+            process.Dispose();
 
             return result;
         }
@@ -246,20 +248,20 @@ namespace ComPortTest
                             temp = temp.Replace("<", string.Empty).Replace(">", string.Empty).Replace("\r", string.Empty).Replace(" ", string.Empty);
                             //<CON:BAT#54,13039;MOT1#34,29;MOT2#34,29>					
                             Console.WriteLine(temp);
-                            // Only items one to three are stored, and only when the split gives
-                            // exactly five items, so a reply that arrives in two reads or cut
-                            // short adds nothing. Item zero is skipped.
-                            var items = temp.Split(';').ToList();//split
+                            // Only items one to three (name#value) are stored, and only when the
+                            // split gives exactly four items, so a reply that arrives in two reads
+                            // or cut short adds nothing. Item zero, the reply's tag, is skipped.
+                            var items = temp.Split(':', ';').ToList();//split
                             NameValueCollection SensorData = new NameValueCollection();
-                            if (items.Count == 5)
+                            if (items.Count == 4)
                             {
-                                var splits = items[1].Split(':').ToList();
+                                var splits = items[1].Split('#').ToList();
                                 if (splits.Count == 2)
                                     SensorData.Add(splits[0], splits[1]);
-                                splits = items[2].Split(':').ToList();
+                                splits = items[2].Split('#').ToList();
                                 if (splits.Count == 2)
                                     SensorData.Add(splits[0], splits[1]);
-                                splits = items[3].Split(':').ToList();
+                                splits = items[3].Split('#').ToList();
                                 if (splits.Count == 2)
                                     SensorData.Add(splits[0], splits[1]);
                             }
@@ -270,18 +272,18 @@ namespace ComPortTest
                             hal = hal.Replace("<", string.Empty).Replace(">", string.Empty).Replace("\r", string.Empty).Replace(" ", string.Empty);
                             //<HEF:LH#0.496;RH#0.437;sum#0.933>
                             Console.WriteLine(hal);
-                            var itHal = hal.Split(';').ToList();//split
+                            var itHal = hal.Split(':', ';').ToList();//split
                             // The hall and ADC replies must split into exactly four items. Each of
-                            // items one to three is added only when it holds exactly one ':'.
+                            // items one to three is added only when it holds exactly one '#'.
                             if (itHal.Count == 4)
                             {
-                                var splits = itHal[1].Split(':').ToList();
+                                var splits = itHal[1].Split('#').ToList();
                                 if (splits.Count == 2)
                                     SensorData.Add(splits[0], splits[1]);
-                                splits = itHal[2].Split(':').ToList();
+                                splits = itHal[2].Split('#').ToList();
                                 if (splits.Count == 2)
                                     SensorData.Add(splits[0], splits[1]);
-                                splits = itHal[3].Split(':').ToList();
+                                splits = itHal[3].Split('#').ToList();
                                 if (splits.Count == 2)
                                     SensorData.Add(splits[0], splits[1]);
                             }
@@ -292,16 +294,16 @@ namespace ComPortTest
                             adc = adc.Replace("<", string.Empty).Replace(">", string.Empty).Replace("\r", string.Empty).Replace(" ", string.Empty);
                             //<ADC:BAT#3638;MOT1#0;MOT2#0>
                             Console.WriteLine(adc);
-                            var itAdc = adc.Split(';').ToList();//split
+                            var itAdc = adc.Split(':', ';').ToList();//split
                             if (itAdc.Count == 4)
                             {
-                                var splits = itAdc[1].Split(':').ToList();
+                                var splits = itAdc[1].Split('#').ToList();
                                 if (splits.Count == 2)
                                     SensorData.Add(splits[0], splits[1]);
-                                splits = itAdc[2].Split(':').ToList();
+                                splits = itAdc[2].Split('#').ToList();
                                 if (splits.Count == 2)
                                     SensorData.Add(splits[0], splits[1]);
-                                splits = itAdc[3].Split(':').ToList();
+                                splits = itAdc[3].Split('#').ToList();
                                 if (splits.Count == 2)
                                     SensorData.Add(splits[0], splits[1]);
                             }
@@ -312,18 +314,18 @@ namespace ComPortTest
                             reedL = reedL.Replace("<", string.Empty).Replace(">", string.Empty).Replace("\r", string.Empty).Replace(" ", string.Empty);
                             //<RPM:A1,B1;A2,B2>
                             Console.WriteLine(reedL);
-                            var itLeft = reedL.Split(';').ToList();//split
-                            // Same shape as the right-hand reading: three items after the ';'
-                            // split, then four comma-separated values taken from the second item,
-                            // or nothing is stored for that side.
+                            var itLeft = reedL.Split(':', ';').ToList();//split
+                            // Same shape as the right-hand reading: three items after the ':' and
+                            // ';' split, then the two comma-separated values of items one and two
+                            // (A1,B1 and A2,B2), or nothing is stored for that side.
                             if (itLeft.Count == 3)
                             {
-                                var splits = itLeft[1].Split(',').ToList();
+                                var splits = itLeft[1].Split(',').Concat(itLeft[2].Split(',')).ToList();
                                 if (splits.Count == 4)
                                 {
                                     SensorData.Add("LeftRPMA1", splits[0]);
-                                    SensorData.Add("LeftRPMA2", splits[1]);
-                                    SensorData.Add("LeftRPMB1", splits[2]);
+                                    SensorData.Add("LeftRPMA2", splits[2]);
+                                    SensorData.Add("LeftRPMB1", splits[1]);
                                     SensorData.Add("LeftRPMB2", splits[3]);
                                 }
                             }
@@ -333,18 +335,18 @@ namespace ComPortTest
                             reedR = reedR.Replace("<", string.Empty).Replace(">", string.Empty).Replace("\r", string.Empty).Replace(" ", string.Empty);
                             //<RPM:A1,B1;A2,B2>
                             Console.WriteLine(reedR);
-                            var itRight = reedR.Split(';').ToList();//split
-                            // After the split on ';' the wheel reading is expected as exactly
-                            // three items, and the comma-separated field in the second item must
-                            // hold four values, stored in the order A1, A2, B1, B2.
+                            var itRight = reedR.Split(':', ';').ToList();//split
+                            // After the split on ':' and ';' the wheel reading is expected as
+                            // exactly three items, and items one and two together must hold four
+                            // comma-separated values, in the order A1, B1, A2, B2.
                             if (itRight.Count == 3)
                             {
-                                var splits = itRight[1].Split(',').ToList();
+                                var splits = itRight[1].Split(',').Concat(itRight[2].Split(',')).ToList();
                                 if (splits.Count == 4)
                                 {
                                     SensorData.Add("RightRPMA1", splits[0]);
-                                    SensorData.Add("RightRPMA2", splits[1]);
-                                    SensorData.Add("RightRPMB1", splits[2]);
+                                    SensorData.Add("RightRPMA2", splits[2]);
+                                    SensorData.Add("RightRPMB1", splits[1]);
                                     SensorData.Add("RightRPMB2", splits[3]);
                                 }
                             }

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 
 namespace UnityLiteService.Tests
@@ -44,6 +45,47 @@ namespace UnityLiteService.Tests
             {
                 if (linked) Process.Start("rm", "\"" + drive + "\"").WaitForExit();
             }
+        }
+
+        [Fact]
+        public void BashRunsTheCommandAndCountsTheInstalledPackagesItLists()
+        {
+            string version = TestFiles.Run("dpkg-query", "-W -f ${Version} socat");
+
+            Assert.EndsWith("\nsocat " + version + "\n1 Packages Installed\n", Printed("Bash", "dpkg-query -l socat"));
+        }
+
+        /// <summary>A sensor board answering in the format of the notes beside the parsing (&lt;CON:BAT#54,13039;...&gt;).</summary>
+        [Fact]
+        public void Read10SquaredBoardStoresEveryReading()
+        {
+            using (Device.Serial("ttyS6", "sensorboard.py", "--documented --left-fans 1200,1180,10,20"))
+            {
+                // Scanned again until the stand-in, just started, answers within the scan's 100 ms.
+                string printed = "";
+                Assert.True(Device.Wait(() => (printed = Printed("Read10SquaredBoard")).Contains("CON:BAT")), printed);
+                string[] lines = printed.Split('\n');
+
+                foreach (string reading in new[] { "BAT : 21,100", "MOT2 : 23,102", "LH : 40", "sum : 42", "LeftRPMA1 : 1200",
+                    "LeftRPMA2 : 1180", "LeftRPMB1 : 10", "LeftRPMB2 : 20", "RightRPMA2 : 1190", "RightRPMB1 : 0" })
+                    Assert.Contains(reading, lines);
+            }
+        }
+
+        private static string Printed(string method, params object[] args)
+        {
+            var printed = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(printed);
+            try
+            {
+                Type.GetType("ComPortTest.Program, ComPortTest").GetMethod(method, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, args);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return printed.ToString();
         }
     }
 }
