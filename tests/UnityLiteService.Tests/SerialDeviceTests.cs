@@ -65,6 +65,12 @@ namespace UnityLiteService.Tests
             Run("serial_port_rs /dev/ttyUSB97", out _);
             Assert.Equal("Serial Port failed to Connect on /dev/ttyUSB97", Run("chk_serial", out LOG_TYPE failed));
             Assert.Equal(LOG_TYPE.ERROR, failed);
+            // A send there that waits for a reply fails, and its reader thread logs the error and ends.
+            var ended = new ManualResetEvent(false);
+            var unplugged = new ComController("/dev/ttyUSB97", ComController.ScreenType.SAMSUNG, m => { if (m.StartsWith("ComController - thread_ReadResponse")) ended.Set(); });
+            string error = "";
+            Assert.False(unplugged.SendCommand(ComController.Commands.STATUS, "1", r => { }, ref error));
+            Assert.True(ended.WaitOne(5000), error);
 
             config.rs232Port = "";
             UnityController.RS232Interface.SerialManager.SetUp(true);

@@ -425,8 +425,10 @@ namespace RS232_Display_Controller.COMController
         private void thread_ReadResponse(object param)
         {
             ResponseReceivedDelegate responseCallback = (ResponseReceivedDelegate)param;
-            // There is no outer catch: an exception from Open ends the thread without calling the
-            // callback.
+            // An exception, e.g. from Open or a null port, is logged and ends the thread without
+            // calling the callback.
+            try
+            {
             lock (port)
             {
                 if (!port.IsOpen)
@@ -464,6 +466,11 @@ namespace RS232_Display_Controller.COMController
                     logger("Port Closed");
                 }
                 catch { }
+            }
+            }
+            catch (Exception e)
+            {
+                logger("ComController - thread_ReadResponse Exception: " + e.Message);
             }
         }
 
