@@ -144,9 +144,9 @@ namespace RS232_Display_Controller
 
             //Convert byte array to string message
             List<string> hexValues = new List<string>();
-            foreach (byte currentByte in buff)
+            foreach (byte currentByte in new System.ArraySegment<byte>(buff, 0, byteLength))
             {
-                // The whole buffer is read, not just byteLength bytes.
+                // Only the byteLength bytes received are read, not the rest of the buffer.
                 hexValues.Add(System.Convert.ToChar(currentByte).ToString());
             }
             string data = "";

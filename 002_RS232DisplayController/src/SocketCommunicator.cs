@@ -64,7 +64,7 @@ namespace RS232_Display_Controller
                         // Only one Receive call is made, so a reply arriving in several pieces is
                         // read only in part.
                         int i = clientSoc.Receive(buffer);
-                        // Only the bytes received are parsed (the builders read the whole buffer).
+                        // Only the bytes received are kept, so the reply's dataBytes holds no unused buffer.
                         Array.Resize(ref buffer, i);
                         // The reply is parsed by the controller's current builder, which must be
                         // the one that built the message.

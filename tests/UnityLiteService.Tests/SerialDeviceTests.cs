@@ -194,6 +194,14 @@ namespace UnityLiteService.Tests
                 Assert.True(reply.WaitOne(12000));
                 Assert.True(response.success);
                 Assert.Contains(expected, response.data);
+                // In a larger buffer (as a socket reads it), read by its length, the reply reads the same.
+                if (response.dataBytes != null)
+                {
+                    byte[] buffer = new byte[4096];
+                    response.dataBytes.CopyTo(buffer, 0);
+                    Assert.Equal(controller.GetScreenBuilder().BuildResponseNew(response.dataBytes, response.dataBytes.Length).data,
+                        controller.GetScreenBuilder().BuildResponseNew(buffer, response.dataBytes.Length).data);
+                }
             }
         }
 
@@ -217,9 +225,12 @@ namespace UnityLiteService.Tests
         public void SamsungAndMitsubishiRepliesAreReadAsAckOrNak(string hex, bool success, int errorCode, string data)
         {
             byte[] bytes = Calculations.HexToByte(hex.Replace(" ", ""));
+            // BuildResponseNew gets the reply in a socket's 4096-byte buffer with its length.
+            byte[] buffer = new byte[4096];
+            bytes.CopyTo(buffer, 0);
             foreach (ScreenCommandBuilder builder in new ScreenCommandBuilder[] { new SamsungScreenCommandBuilder(), new MitsubishiScreenCommandBuilder() })
+            foreach (CommandResponse r in new[] { builder.BuildResponse(bytes), builder.BuildResponseNew(buffer, bytes.Length) })
             {
-                CommandResponse r = builder.BuildResponse(bytes);
                 Assert.Equal(success, r.success);
                 Assert.Equal(errorCode, r.errorCode);
                 Assert.Equal(data, r.data);

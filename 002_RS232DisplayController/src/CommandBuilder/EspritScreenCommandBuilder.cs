@@ -114,7 +114,7 @@ namespace RS232_Display_Controller.CommandBuilder
 
             //Convert byte array to string message
             List<string> hexValues = new List<string>();
-            foreach (byte currentByte in buff)
+            foreach (byte currentByte in new ArraySegment<byte>(buff, 0, byteLength))
             {
                 hexValues.Add(Convert.ToChar(currentByte).ToString());
             }

@@ -263,8 +263,8 @@ namespace RS232_Display_Controller.CommandBuilder
 	        {
                 List<string> hexValues = new List<string>();
 
-                // The whole buffer is scanned, not byteLength bytes.
-                foreach (byte currentByte in buff)
+                // Only the byteLength bytes received are scanned, not the rest of the buffer.
+                foreach (byte currentByte in new ArraySegment<byte>(buff, 0, byteLength))
                 {
                     string currentHex = currentByte.ToString("X");
 

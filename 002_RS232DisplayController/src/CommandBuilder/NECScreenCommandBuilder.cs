@@ -218,7 +218,7 @@ namespace RS232_Display_Controller.CommandBuilder
         }
 
         /// <summary>
-        /// The byteLength argument is not used; the whole buffer is turned into lower-case hex.
+        /// The byteLength bytes received, not the rest of the buffer, are turned into lower-case hex.
         /// </summary>
         public override CommandResponse BuildResponseNew(byte[] buff, int byteLength)
         {
@@ -230,7 +230,7 @@ namespace RS232_Display_Controller.CommandBuilder
             {
                 bString.Add(Convert.ToChar(b).ToString());
             }
-            var data = RS232_Display_Controller.Classes.Calculations.ByteArrayToHexaString(buff);
+            var data = RS232_Display_Controller.Classes.Calculations.ByteArrayToHexaString(buff.Take(byteLength).ToArray());
             response.data = data;
             return response;
         }
