@@ -96,6 +96,10 @@ namespace RS232_Display_Controller
                         logDelegate("Error Sending/Receiving RS232 Message: " + ex.Message);
                         return result;
                     }
+                    finally
+                    {
+                        clientSoc.Close();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -129,7 +133,7 @@ namespace RS232_Display_Controller
                 // connect timeout.
                 var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp) { SendTimeout = 5000, ReceiveTimeout = 5000 };
                 socket.Connect(endPoint);
-                // The socket is left open after a successful test.
+                socket.Close();
                 return true;
             }
             catch (Exception ex)

@@ -172,8 +172,7 @@ namespace Unity_Lite_Service
         }
 
         /// <summary>
-        /// A bounded connect that is closed again (SocketCommunicator.IsPortOpenOnIP has no timeout
-        /// and leaves its socket open).
+        /// A bounded connect that is closed again (SocketCommunicator.IsPortOpenOnIP has no timeout).
         /// </summary>
         private static bool IsLANReachable(LANPort lanPort)
         {

@@ -150,6 +150,8 @@ namespace UnityLiteService.Tests
                 UnityController.UnitInfo.unitInfoStructure.displayManufacturer = "SAMSUNG";
                 UnityController.RS232Interface.SerialManager.SetUp(true);
                 Assert.Equal("Serial Port Connected on 127.0.0.1:" + port, Run("chk_serial", out _));
+                // The probe closes its connection, so the screen (one connection at a time) takes the next.
+                Assert.True(ComController.comController.Status);
 
                 string error = "";
                 Assert.True(ComController.comController.SendCommandNew("11 ID 01 01", "1", null, ref error));
