@@ -255,6 +255,8 @@ namespace UnityLiteService.Tests
                 {
                     Assert.Equal(LOG_TYPE.SUCCESS, Register());
                     var rsMain = new RSMain(dataDir, CentralServerFixture.Url + "rscommands", UnityController.UnitInfo.unitInfoStructure.unitId, Mac, 3600, 60, 3600);
+                    // No rscommands.json yet: an empty structure until the download.
+                    Assert.Null(rsMain.RSData.rsMonitoringTasks);
                     try
                     {
                         rsMain.DownloadRSCallback(null);

@@ -69,7 +69,7 @@ namespace RS232_Display_Controller.Classes
             {
                 string json = this.GetRSDataFromFile();
                 // DeserializeJSONString ignores the passed-in value and returns either the parsed
-                // data or a new empty structure, never null from a bad parse.
+                // data or a new empty structure (also for empty text), never null.
                 this.RSData = DeserializeJSONString(json, this.RSData);
 
                 RS232_Display_Controller.Classes.General.Log.WriteToLog("RS232 Commands Loaded: " + json, Log.LogType.TRACE);
@@ -129,8 +129,8 @@ namespace RS232_Display_Controller.Classes
                             {
                                 if (RSData != null)
                                 {
-                                    this.RSData.rsCommands.Clear();
-                                    this.RSData.rsMonitoringTasks.Clear();
+                                    this.RSData.rsCommands?.Clear();
+                                    this.RSData.rsMonitoringTasks?.Clear();
                                 }
                             }
                         }
@@ -195,7 +195,7 @@ namespace RS232_Display_Controller.Classes
         {
             try
             {
-                rsData = JsonConvert.DeserializeObject<RSMainStructure>(jsonData);
+                rsData = JsonConvert.DeserializeObject<RSMainStructure>(jsonData) ?? new RSMainStructure();
                 return rsData;
             }
             catch (System.Exception e) { }
