@@ -267,11 +267,14 @@ namespace UnityLiteService.Tests
                     {
                         rsMain.rsMonitor.Dispose();
                     }
+                    // A monitor pass that ends after Dispose runs the due task and stops there.
+                    typeof(RSMonitor).GetMethod("monitorTimer_Callback", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .Invoke(rsMain.rsMonitor, new object[] { null });
                     log = (List<RSMonitoringLog>)typeof(RSMonitor)
                         .GetField("rsMonitorLog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(rsMain.rsMonitor);
                 });
 
-                Assert.Equal(new[] { "NEC FAILED", "NEC OK" }, log.ConvertAll(l => l.displayName + " " + l.status));
+                Assert.Equal(new[] { "NEC FAILED", "NEC OK", "NEC OK" }, log.ConvertAll(l => l.displayName + " " + l.status));
                 Assert.Contains("01304130413043024332303344363030303103730D", screen.Received);
             }
         }

@@ -104,8 +104,9 @@ namespace RS232_Display_Controller.Classes.Monitoring
             catch (Exception ex)
             {
             }
-            // Checks again 1 s after this pass ends; the task intervals set the real schedule.
-            monitorTimer.Change(1000, Timeout.Infinite); // 1s
+            // Checks again 1 s after this pass ends, unless Dispose has stopped the monitor; the task
+            // intervals set the real schedule.
+            monitorTimer?.Change(1000, Timeout.Infinite); // 1s
         }
 
         private void saveLogTimer_Callback(object param)
