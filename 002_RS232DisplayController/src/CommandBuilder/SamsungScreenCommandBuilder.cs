@@ -131,7 +131,7 @@ namespace RS232_Display_Controller.CommandBuilder
 
 	                message.Append(HEAD + " ");
 	                message.Append(command.Replace("ID", screenId) + " ");
-	                message.Append(this.CalculateCheckCode(message.ToString().Replace(HEAD, "")));
+	                message.Append(this.CalculateCheckCode(message.ToString().Substring(HEAD.Length)));
 
 	                if (stripSpaces)
 	                {
