@@ -64,7 +64,7 @@ namespace RS232_Display_Controller
                         // Only one Receive call is made, so a reply arriving in several pieces is
                         // read only in part.
                         int i = clientSoc.Receive(buffer);
-                        // Only the bytes received are parsed (the builders read the whole buffer).
+                        // Only the bytes received are kept, so the reply's dataBytes holds no unused buffer.
                         Array.Resize(ref buffer, i);
                         // The reply is parsed by the controller's current builder, which must be
                         // the one that built the message.
@@ -95,6 +95,10 @@ namespace RS232_Display_Controller
                         result.data = ex.Message;
                         logDelegate("Error Sending/Receiving RS232 Message: " + ex.Message);
                         return result;
+                    }
+                    finally
+                    {
+                        clientSoc.Close();
                     }
                 }
                 catch (Exception ex)
@@ -129,7 +133,7 @@ namespace RS232_Display_Controller
                 // connect timeout.
                 var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp) { SendTimeout = 5000, ReceiveTimeout = 5000 };
                 socket.Connect(endPoint);
-                // The socket is left open after a successful test.
+                socket.Close();
                 return true;
             }
             catch (Exception ex)

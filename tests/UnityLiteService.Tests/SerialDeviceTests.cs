@@ -65,6 +65,12 @@ namespace UnityLiteService.Tests
             Run("serial_port_rs /dev/ttyUSB97", out _);
             Assert.Equal("Serial Port failed to Connect on /dev/ttyUSB97", Run("chk_serial", out LOG_TYPE failed));
             Assert.Equal(LOG_TYPE.ERROR, failed);
+            // A send there that waits for a reply fails, and its reader thread logs the error and ends.
+            var ended = new ManualResetEvent(false);
+            var unplugged = new ComController("/dev/ttyUSB97", ComController.ScreenType.SAMSUNG, m => { if (m.StartsWith("ComController - thread_ReadResponse")) ended.Set(); });
+            string error = "";
+            Assert.False(unplugged.SendCommand(ComController.Commands.STATUS, "1", r => { }, ref error));
+            Assert.True(ended.WaitOne(5000), error);
 
             config.rs232Port = "";
             UnityController.RS232Interface.SerialManager.SetUp(true);
@@ -144,6 +150,8 @@ namespace UnityLiteService.Tests
                 UnityController.UnitInfo.unitInfoStructure.displayManufacturer = "SAMSUNG";
                 UnityController.RS232Interface.SerialManager.SetUp(true);
                 Assert.Equal("Serial Port Connected on 127.0.0.1:" + port, Run("chk_serial", out _));
+                // The probe closes its connection, so the screen (one connection at a time) takes the next.
+                Assert.True(ComController.comController.Status);
 
                 string error = "";
                 Assert.True(ComController.comController.SendCommandNew("11 ID 01 01", "1", null, ref error));
@@ -188,6 +196,14 @@ namespace UnityLiteService.Tests
                 Assert.True(reply.WaitOne(12000));
                 Assert.True(response.success);
                 Assert.Contains(expected, response.data);
+                // In a larger buffer (as a socket reads it), read by its length, the reply reads the same.
+                if (response.dataBytes != null)
+                {
+                    byte[] buffer = new byte[4096];
+                    response.dataBytes.CopyTo(buffer, 0);
+                    Assert.Equal(controller.GetScreenBuilder().BuildResponseNew(response.dataBytes, response.dataBytes.Length).data,
+                        controller.GetScreenBuilder().BuildResponseNew(buffer, response.dataBytes.Length).data);
+                }
             }
         }
 
@@ -211,9 +227,12 @@ namespace UnityLiteService.Tests
         public void SamsungAndMitsubishiRepliesAreReadAsAckOrNak(string hex, bool success, int errorCode, string data)
         {
             byte[] bytes = Calculations.HexToByte(hex.Replace(" ", ""));
+            // BuildResponseNew gets the reply in a socket's 4096-byte buffer with its length.
+            byte[] buffer = new byte[4096];
+            bytes.CopyTo(buffer, 0);
             foreach (ScreenCommandBuilder builder in new ScreenCommandBuilder[] { new SamsungScreenCommandBuilder(), new MitsubishiScreenCommandBuilder() })
+            foreach (CommandResponse r in new[] { builder.BuildResponse(bytes), builder.BuildResponseNew(buffer, bytes.Length) })
             {
-                CommandResponse r = builder.BuildResponse(bytes);
                 Assert.Equal(success, r.success);
                 Assert.Equal(errorCode, r.errorCode);
                 Assert.Equal(data, r.data);
@@ -236,6 +255,8 @@ namespace UnityLiteService.Tests
                 {
                     Assert.Equal(LOG_TYPE.SUCCESS, Register());
                     var rsMain = new RSMain(dataDir, CentralServerFixture.Url + "rscommands", UnityController.UnitInfo.unitInfoStructure.unitId, Mac, 3600, 60, 3600);
+                    // No rscommands.json yet: an empty structure until the download.
+                    Assert.Null(rsMain.RSData.rsMonitoringTasks);
                     try
                     {
                         rsMain.DownloadRSCallback(null);
@@ -246,11 +267,14 @@ namespace UnityLiteService.Tests
                     {
                         rsMain.rsMonitor.Dispose();
                     }
+                    // A monitor pass that ends after Dispose runs the due task and stops there.
+                    typeof(RSMonitor).GetMethod("monitorTimer_Callback", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .Invoke(rsMain.rsMonitor, new object[] { null });
                     log = (List<RSMonitoringLog>)typeof(RSMonitor)
                         .GetField("rsMonitorLog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(rsMain.rsMonitor);
                 });
 
-                Assert.Equal(new[] { "NEC FAILED", "NEC OK" }, log.ConvertAll(l => l.displayName + " " + l.status));
+                Assert.Equal(new[] { "NEC FAILED", "NEC OK", "NEC OK" }, log.ConvertAll(l => l.displayName + " " + l.status));
                 Assert.Contains("01304130413043024332303344363030303103730D", screen.Received);
             }
         }
