@@ -127,7 +127,7 @@ namespace RS232_Display_Controller.Classes.Monitoring
             catch (Exception ex)
             {
             }
-            saveLogTimer.Change(saveLogInterval * 1000, Timeout.Infinite); // saveLogInterval
+            saveLogTimer?.Change(saveLogInterval * 1000, Timeout.Infinite); // saveLogInterval
         }
 
         private void uploadMonitorTimer_Callback(object param)
@@ -142,7 +142,7 @@ namespace RS232_Display_Controller.Classes.Monitoring
             catch (Exception ex)
             {
             }
-            uploadMonitorLogTimer.Change(monitoringLogUploadInterval * 1000, Timeout.Infinite); // monitoringLogUploadInterval
+            uploadMonitorLogTimer?.Change(monitoringLogUploadInterval * 1000, Timeout.Infinite); // monitoringLogUploadInterval
         }
 
         public void RunRSTask(RSMonitoringTask task)
@@ -180,8 +180,11 @@ namespace RS232_Display_Controller.Classes.Monitoring
                     else
                     {
                         this.AddToMonitorLog(task.rsCommand, response, false);
-                        RSCommand actioncmd = this.rsMain.GetRSCommand(task.actionRSCommand);
-                        result = this.rsMain.ExecuteRSCommand(actioncmd, task, out response);
+                        if (string.IsNullOrEmpty(task.actionRSCommand) == false)
+                        {
+                            RSCommand actioncmd = this.rsMain.GetRSCommand(task.actionRSCommand);
+                            result = this.rsMain.ExecuteRSCommand(actioncmd, task, out response);
+                        }
                     }
                 }
             }
@@ -277,7 +280,7 @@ namespace RS232_Display_Controller.Classes.Monitoring
         }
 
         /// <summary>
-        /// Only the monitor timer is stopped; the save and upload timers keep running.
+        /// The monitor, save and upload timers are stopped.
         /// </summary>
         public void Dispose()
         {
@@ -288,6 +291,10 @@ namespace RS232_Display_Controller.Classes.Monitoring
                     monitorTimer.Dispose();
                     monitorTimer = null;
                 }
+                saveLogTimer?.Dispose();
+                saveLogTimer = null;
+                uploadMonitorLogTimer?.Dispose();
+                uploadMonitorLogTimer = null;
             }
             catch (Exception ex)
             {
