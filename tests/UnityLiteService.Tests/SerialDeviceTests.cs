@@ -322,14 +322,19 @@ namespace UnityLiteService.Tests
         [Theory]
         [InlineData("BT_PDB_CMD VN 0", "PDB firmware version 3.2.7", LOG_TYPE.SUCCESS)]
         [InlineData("BT_PDB_CMD BV 0", "Battery voltage: 12.20", LOG_TYPE.SUCCESS)]
+        [InlineData("BT_PDB_CMD VN 0", "Failed - Call command failed", LOG_TYPE.ERROR, "10")]
+        [InlineData("BT_PDB_CMD BV 0", "Call command failed", LOG_TYPE.ERROR, "10")]
         [InlineData("BT_PDB_CMD ON 12", "Failed - Call command failed", LOG_TYPE.ERROR)]
         [InlineData("BT_PDB_CMD ZZ 0", "Failed - failed to run BT PDB Command", LOG_TYPE.ERROR)]
         [InlineData("BT_PDB_CMD ON;reboot 1", "Failed - invalid arguments", LOG_TYPE.ERROR)]
         [InlineData("BT_PDB_CMD VN", "Failed - Exception calling command", LOG_TYPE.ERROR)]
-        public void BtPdbCmdReadsTheExitCodeAndTheValueLines(string line, string result, LOG_TYPE type)
+        public void BtPdbCmdReadsTheExitCodeAndTheValueLines(string line, string result, LOG_TYPE type, string exit = null)
         {
             Environment.SetEnvironmentVariable("PDB_STATE", Path.Combine(Device.WorkDir, "pdb" + Guid.NewGuid().ToString("N")));
-            Assert.Equal(result, Run(line, out LOG_TYPE actual).TrimEnd('\r'));
+            Environment.SetEnvironmentVariable("PDB_EXIT", exit);
+            string answer = Run(line, out LOG_TYPE actual).TrimEnd('\r');
+            Environment.SetEnvironmentVariable("PDB_EXIT", null);
+            Assert.Equal(result, answer);
             Assert.Equal(type, actual);
         }
     }

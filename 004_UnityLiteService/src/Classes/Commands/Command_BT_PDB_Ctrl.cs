@@ -103,7 +103,7 @@ namespace Unity_Lite_Service.Classes.Commands
                                 }
                                 else if (returnValue.ToLower().Contains("exit"))
                                 {
-                                    if (returnValue.Contains("0"))
+                                    if (returnValue.Split(',').Last().Trim() == "0")
                                     {
                                         //it exited ok
                                         return LOG_TYPE.SUCCESS;
@@ -133,7 +133,7 @@ namespace Unity_Lite_Service.Classes.Commands
                                 }
                                 else if (returnValue.ToLower().Contains("exit"))
                                 {
-                                    if (returnValue.Contains("0"))
+                                    if (returnValue.Split(',').Last().Trim() == "0")
                                     {
                                         //it exited ok
                                         return LOG_TYPE.SUCCESS;
