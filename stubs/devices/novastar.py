@@ -1,14 +1,18 @@
 # Stand-in for a Novastar LED display controller on a serial port: reads its 55 AA frames (check
 # sum = bytes after the head + 0x5555, low byte first) and answers with AA 55 frames: version,
 # receiving cards per output, and the brightness register it keeps. Frames on stdin, replies on
-# stdout (socat joins them to a pty). --log FILE gets "brightness N" whenever it is written.
-import argparse, os
+# stdout (socat joins them to a pty). --log FILE gets "brightness N" whenever it is written. A slow
+# controller: --late MS answers a brightness write MS late, --split MS sends each receiving card reply's
+# first byte MS before the rest.
+import argparse, os, time
 
 ap = argparse.ArgumentParser()
 ap.add_argument("--version", default="1.4.2.0")
 ap.add_argument("--cards", default="1,0,0,0", help="receiving cards on outputs 0-3")
 ap.add_argument("--brightness", type=int, default=255, help="register value 0-255")
 ap.add_argument("--log")
+ap.add_argument("--late", type=int, default=0)
+ap.add_argument("--split", type=int, default=0)
 a = ap.parse_args()
 cards = [int(c) for c in a.cards.split(",")]
 brightness = a.brightness
@@ -32,6 +36,7 @@ def answer(req):
         return reply(req, 0, bytes(int(v) for v in a.version.split(".")))
     if reg == 0x02000001:
         if write:
+            time.sleep(a.late / 1000)
             brightness = req[18]
             if a.log:
                 with open(a.log, "a") as f:
@@ -64,4 +69,9 @@ for data in iter(lambda: os.read(0, 4096), b""):
             buf = buf[2:]
             continue
         buf = buf[n:]
-        os.write(1, answer(frame))
+        out = answer(frame)
+        if a.split and frame[3] == 0x32:
+            os.write(1, out[:1])
+            time.sleep(a.split / 1000)
+            out = out[1:]
+        os.write(1, out)

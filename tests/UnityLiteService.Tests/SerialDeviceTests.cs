@@ -261,10 +261,18 @@ namespace UnityLiteService.Tests
             return type;
         }
 
-        [Fact]
-        public void ControlBoardKeepsTheNovastarControllerAtTheRecordsBrightness()
+        /// <summary>
+        /// A slow controller: a write's reply after 300 ms, one after SetBrightness gives up (left for the next
+        /// request), and card replies that come in two parts.
+        /// </summary>
+        [Theory]
+        [InlineData("", true)]
+        [InlineData("--late 300", true)]
+        [InlineData("--late 1500", false)]
+        [InlineData("--split 300", true)]
+        public void ControlBoardKeepsTheNovastarControllerAtTheRecordsBrightness(string slow, bool setAnswered)
         {
-            using (Device novastar = Device.Serial("ttyUSB3", "novastar.py", "--brightness 255"))
+            using (Device novastar = Device.Serial("ttyUSB3", "novastar.py", "--brightness 255 " + slow))
             {
                 try
                 {
@@ -276,6 +284,11 @@ namespace UnityLiteService.Tests
                     });
                     Assert.Equal(new[] { "brightness 153" }, novastar.LogLines);
                     Assert.Equal(60, new NovastarCtrl().GetBrightness(NovastarCtrl.controllers[0]));
+                    Assert.Equal(1, NovastarCtrl.controllers[0].PortDetails[0]);
+
+                    Assert.Equal(setAnswered, new NovastarCtrl().SetBrightness(50, NovastarCtrl.controllers[0]));
+                    Assert.True(Device.Wait(() => novastar.LogLines.Length == 2));
+                    Assert.Equal(50, new NovastarCtrl().GetBrightness(NovastarCtrl.controllers[0]));
                 }
                 finally
                 {

@@ -32,11 +32,6 @@ namespace Unity_Lite_Service.Classes.ControlBoard
         private static bool CheckingBrightness = false;
         System.Threading.Timer daylightTimer = null;
         NovastarCtrl novastarCtrl = new NovastarCtrl();
-        /// <summary>
-        /// Starts signalled. Read10SquaredBoard resets it before each port probe, and the probe
-        /// thread sets it only after a successful write.
-        /// </summary>
-        AutoResetEvent serialOpen = new AutoResetEvent(true);
 
         public ControlBoardInfo()
         {
@@ -606,13 +601,14 @@ namespace Unity_Lite_Service.Classes.ControlBoard
 
                             try
                             {
-                                // Reset so a signal left over from an earlier port cannot satisfy
-                                // the wait below.
-                                serialOpen.Reset();
+                                // A new event for each port, so a probe thread of an earlier port
+                                // that finishes late cannot satisfy the wait below.
+                                AutoResetEvent serialOpen = new AutoResetEvent(false);
                                 // Open and the first write run on their own thread, so a port that
                                 // hangs there costs at most the 500 ms wait. The thread signals
                                 // only on success, so an exception also lands in the timeout
-                                // branch.
+                                // branch. The timeout closes the event, so a late signal throws
+                                // and the thread closes the port it opened.
                                 new Thread(() =>
                                 {
                                     // Background, so a probe thread still stuck in Open does not
@@ -634,6 +630,7 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                                     catch (Exception ex)
                                     {
                                         Log.WriteToLog("Exception Reading from port : " + ex.Message, Log.LogType.WARNING, true);
+                                        sp.Close();
                                     }
                                 }).Start();
                                 // The 500 ms must cover opening, the write and the 100 ms pause on
@@ -641,6 +638,7 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                                 if(!serialOpen.WaitOne(500))
                                 {
                                     Log.WriteToLog("Unable to read data so Closing Port", Log.LogType.INFO, true);
+                                    serialOpen.Close();
                                     sp.Close();
                                     // continue leaves the using block, so the port is still
                                     // disposed.

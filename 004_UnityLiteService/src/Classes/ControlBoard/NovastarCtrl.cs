@@ -49,12 +49,6 @@ namespace Unity_Lite_Service.Classes.ControlBoard
         private static byte ReceivingCardAddress = 0x00;
 
         /// <summary>
-        /// Shared by every probe. Each probe resets it before opening a port and waits on it, so
-        /// two scans must not run at the same time.
-        /// </summary>
-        private static AutoResetEvent serialOpen = new AutoResetEvent(true);
-
-        /// <summary>
         /// One controller found on a serial port. PortDetails maps output number 0-3 to the count
         /// of receiving cards found on it.
         /// </summary>
@@ -153,11 +147,12 @@ namespace Unity_Lite_Service.Classes.ControlBoard
 
                     try
                     {
-                        // Reset first, so a Set left over from an earlier probe cannot count as
-                        // this port opening.
-                        serialOpen.Reset();
+                        // A new event for each probe, so a Set from an earlier probe cannot count
+                        // as this port opening.
+                        AutoResetEvent serialOpen = new AutoResetEvent(false);
                         // Open runs on a background thread, so a port that hangs while opening
-                        // costs at most the 500 ms wait. A port that opens late is never used.
+                        // costs at most the 500 ms wait. A port that opens late is never used: the
+                        // wait closes the event, so the late Set throws and the thread closes the port.
                         new Thread(new ThreadStart(delegate
                         {
                             Thread.CurrentThread.IsBackground = true;
@@ -169,6 +164,7 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                             catch (System.Exception e)
                             {
                                 Log.WriteToLog("NovaCtrl-Excep Opening Port : " + e.Message, Log.LogType.ERROR, true);
+                                sp.Close();
                             }
                         })).Start();
 
@@ -177,6 +173,7 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                         if (!result)
                         {
                             Log.WriteToLog("NovaCtrl-Opening Port Timeout", Log.LogType.WARNING, true);
+                            serialOpen.Close();
                             continue;
                         }
                     }
@@ -308,7 +305,8 @@ namespace Unity_Lite_Service.Classes.ControlBoard
 
                                 try
                                 {
-                                    serialOpen.Reset();
+                                    // A new event for each probe; see Initialise(SerialPort).
+                                    AutoResetEvent serialOpen = new AutoResetEvent(false);
                                     new Thread(new ThreadStart(delegate
                                     {
                                         Thread.CurrentThread.IsBackground = true;
@@ -320,16 +318,19 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                                         catch (System.Exception e)
                                         {
                                             Log.WriteToLog("NovaCtrl-Excep Opening Port No " + sp.PortName + " " + sp.BaudRate.ToString() + " : " + e.Message, Log.LogType.ERROR, true);
+                                            sp.Close();
                                         }
                                     })).Start();
 
                                     // A false result means Open failed or took longer than 500 ms.
-                                    // Either way the next baud is tried.
+                                    // Either way the next baud is tried, and a late Set throws on the
+                                    // closed event, so the thread closes the port it opened.
                                     bool result = serialOpen.WaitOne(500);
 
                                     if (!result)
                                     {
                                         Log.WriteToLog("NovaCtrl-Opening Port  No " + sp.PortName + " " + sp.BaudRate.ToString() + " Timeout", Log.LogType.WARNING, true);
+                                        serialOpen.Close();
                                         continue;
                                     }
                                 }
@@ -418,8 +419,8 @@ namespace Unity_Lite_Service.Classes.ControlBoard
 
         /// <summary>
         /// Asks for card indexes 0 to receivingCards-1 on one output, in order. Counting stops
-        /// early after three consecutive replies with status 0x01. Returns 0 on any exception,
-        /// which loses a partial count.
+        /// early after three consecutive replies with status 0x01. On an exception it logs it and
+        /// returns the cards counted so far.
         /// </summary>
         public static int GetCardCount(ControllerPort cPort, int port, int receivingCards = 10)
         {
@@ -521,9 +522,10 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                         System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
                         sw.Start();
 
-                        // Polls every 50 ms until the first byte arrives or 1200 ms pass. Only
-                        // what is buffered at that moment is read.
-                        while (cPort.port.BytesToRead == 0 &&  sw.ElapsedMilliseconds < 1200)
+                        // Polls every 50 ms until a whole reply without payload (header and
+                        // checksum, 20 bytes) is buffered or 1200 ms pass. Only what is buffered
+                        // at that moment is read.
+                        while (cPort.port.BytesToRead < 20 &&  sw.ElapsedMilliseconds < 1200)
                         {
                             Thread.Sleep(50);
                         }
@@ -536,7 +538,7 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                             cPort.port.Read(ret, 0, ret.Length);
 
                             // Byte 2 of the reply carries the status. A reply shorter than three
-                            // bytes throws here and the method returns 0.
+                            // bytes throws here and the method returns the count so far.
                             switch (ret[2])
                             {
                                 case 0x00:
@@ -578,7 +580,8 @@ namespace Unity_Lite_Service.Classes.ControlBoard
             }
             catch (Exception e)
             {
-                return 0;
+                Log.WriteToLog("NovaCtrl-Exception counting cards : " + e.Message, Log.LogType.ERROR, true);
+                return cardcount;
             }
             finally
             {
@@ -745,7 +748,8 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                             System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
                             sw.Start();
 
-                            while (cPort.port.BytesToRead == 0 && sw.ElapsedMilliseconds < 1200)
+                            // As in GetCardCount: until a whole reply without payload is buffered.
+                            while (cPort.port.BytesToRead < 20 && sw.ElapsedMilliseconds < 1200)
                             {
                                 Thread.Sleep(50);
                             }
@@ -922,12 +926,15 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                         return -1;
                     }
 
+                    // Bytes left from an earlier reply (one that came after its wait, or had a
+                    // wrong length) are dropped, so they cannot count as this reply.
+                    cPort.port.DiscardInBuffer();
                     cPort.port.Write(data.ToArray(), 0, data.Count);
 
                     System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
                     sw.Start();
 
-                    while (cPort.port.BytesToRead == 0 && sw.ElapsedMilliseconds < 1200)
+                    while (cPort.port.BytesToRead < 21 && sw.ElapsedMilliseconds < 1200)
                     {
                         Thread.Sleep(50);
                     }
@@ -936,7 +943,7 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                     byte[] ret = new byte[cPort.port.BytesToRead];
 
                     // Expects the 18-byte header, one brightness byte and two checksum bytes, 21
-                    // in all. Any other count of buffered bytes gives -1 without reading them.
+                    // in all. Any other count of buffered bytes gives -1; the next request drops them.
                     if (ret.Length == 21)
                     {
                         cPort.port.Read(ret, 0, ret.Length);
@@ -1044,8 +1051,8 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                     data.Add(0x00);
 
                     // Scales a percentage to a device byte, truncating. For example 50 gives
-                    // 127.49... and sends 127.
-                    data.Add((byte)(2.55 * brightness));
+                    // 127.5 and sends 127, and 100 sends 255.
+                    data.Add((byte)(brightness * 255 / 100));
 
                     int Total = 0;
                     int x = 0;
@@ -1063,11 +1070,19 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                     List<byte> t = System.BitConverter.GetBytes(Total).ToList();
                     data.AddRange(t.FindAll(v => v != 0x00));
 
+                    // As in GetBrightness, bytes left from an earlier reply are dropped first.
+                    cPort.port.DiscardInBuffer();
                     cPort.port.Write(data.ToArray(), 0, data.Count);
 
-                    // Waits a fixed 50 ms instead of polling. A reply that arrives later is left
-                    // in the buffer.
-                    Thread.Sleep(50);
+                    System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
+                    sw.Start();
+
+                    // Polls every 50 ms until the whole reply is buffered or 1200 ms pass.
+                    while (cPort.port.BytesToRead < 20 && sw.ElapsedMilliseconds < 1200)
+                    {
+                        Thread.Sleep(50);
+                    }
+                    sw.Stop();
 
                     byte[] ret = new byte[cPort.port.BytesToRead];
 
