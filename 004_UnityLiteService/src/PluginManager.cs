@@ -62,7 +62,10 @@ namespace Unity_Lite_Service
         {
             try
             {
-                Unity_Lite_Service.Log.WriteToLog("Plugin Log: " + message, Unity_Lite_Service.Log.LogType.INFO, true);
+                Unity_Lite_Service.Log.LogType logType = type == LOG_TYPE.WARNING ? Unity_Lite_Service.Log.LogType.WARNING
+                    : type == LOG_TYPE.ERROR || type == LOG_TYPE.FAIL ? Unity_Lite_Service.Log.LogType.ERROR
+                    : type == LOG_TYPE.SUCCESS ? Unity_Lite_Service.Log.LogType.SUCCESS : Unity_Lite_Service.Log.LogType.INFO;
+                Unity_Lite_Service.Log.WriteToLog("Plugin Log: " + message, logType, true);
             }
             catch(Exception e)
             {
@@ -155,7 +158,7 @@ namespace Unity_Lite_Service
                 foreach (IPlugin p in loadedPlugins)
                 {
                     // This reads the in-memory flag set from the data file, not the file itself.
-                    // An exception from one execute ends the loop, and later plugins are not run.
+                    // An exception from one execute is logged, and later plugins still run.
                     bool enabled = IsPluginEnabled(p.name);
 
                     Unity_Lite_Service.Log.WriteToLog("enabled: " + enabled.ToString(), Unity_Lite_Service.Log.LogType.INFO, true);
@@ -163,12 +166,20 @@ namespace Unity_Lite_Service
                     if (enabled)
                     {
                         p.enabled = true;
-                        p.execute();
+                        try
+                        {
+                            p.execute();
+                        }
+                        catch (Exception e)
+                        {
+                            Unity_Lite_Service.Log.WriteToLog("Error running plugin " + p.name + ": " + e.Message, Unity_Lite_Service.Log.LogType.ERROR, true);
+                        }
                     }
                 }
             }
             catch(Exception e)
             {
+                Unity_Lite_Service.Log.WriteToLog("Error running plugins: " + e.Message, Unity_Lite_Service.Log.LogType.ERROR, true);
             }
         }
 
@@ -429,12 +440,12 @@ namespace Unity_Lite_Service
 
                 if (fullrefresh)
                 {
-                    // Walks backwards because DeletePlugin removes entries from loadedPlugins
-                    // during the loop.
+                    // Each loaded plugin is stopped; its DLL stays, so the scan below loads it
+                    // again.
                     for (int i = loadedPlugins.Count - 1; i >= 0; --i)
                     {
                         IPlugin entry = loadedPlugins[i];
-                        DeletePlugin(entry.name);
+                        DisablePlugin(entry);
                     }
 
                     loadedPlugins.Clear();
@@ -605,7 +616,9 @@ namespace Unity_Lite_Service
                 Common.SaveDataToFile(json, PluginDataFile);
             }
             catch (Exception e)
-            {}
+            {
+                Unity_Lite_Service.Log.WriteToLog("Unable to save plugins: " + e.Message, Unity_Lite_Service.Log.LogType.ERROR, true);
+            }
         }
 
         public List<PluginDataFile> LoadPluginDataFile()

@@ -50,6 +50,10 @@ namespace UnityLiteService.Tests
             Assert.Equal(LOG_TYPE.SUCCESS, type);
             Assert.True(File.Exists(Dll));
             Assert.Equal("1.0", UnityController.PluginManager.GetPluginByName("DataDisplay").version);
+
+            UnityController.PluginManager.ReloadPlugins(true);
+            Assert.True(File.Exists(Dll));
+            Assert.Equal("1.0", UnityController.PluginManager.GetPluginByName("DataDisplay").version);
         }
 
         [Theory]
@@ -123,6 +127,37 @@ namespace UnityLiteService.Tests
             Assert.Equal(enabled, started.GetPluginByName("DataDisplay").enabled);
             Assert.Equal(answer, started.executeCommand("led_show hi"));
             Run("plugin disable DataDisplay", out LOG_TYPE type);
+        }
+
+        /// <summary>An enabled plugin whose start fails.</summary>
+        private class Failing : IPlugin
+        {
+            public string name => "Failing";
+            public string version => "1.0";
+            public bool enabled { get; set; } = true;
+            public void init(IPluginManager manager, LogDelegate log) { }
+            public void execute() => throw new InvalidOperationException("no display");
+            public void dispose(IPluginManager manager) { }
+            public string executeCommand(string[] command) => null;
+        }
+
+        [Fact]
+        public void EnabledPluginsRunWhenAnEarlierOneFails()
+        {
+            Install(true);
+            IPlugin plugin = UnityController.PluginManager.GetPluginByName("DataDisplay");
+            UnityController.PluginManager.DisablePlugin(plugin);
+            plugin.enabled = true;
+            UnityController.PluginManager.GetLoadedPlugins().Insert(0, new Failing());
+            try
+            {
+                UnityController.PluginManager.RunEnabledPlugins();
+            }
+            finally
+            {
+                UnityController.PluginManager.GetLoadedPlugins().RemoveAt(0);
+            }
+            Assert.Equal("\n1HI", UnityController.PluginManager.executeCommand("led_show hi"));
         }
     }
 }
