@@ -285,10 +285,18 @@ namespace UnityLiteService.Tests
             return type;
         }
 
-        [Fact]
-        public void ControlBoardKeepsTheNovastarControllerAtTheRecordsBrightness()
+        /// <summary>
+        /// A slow controller: a write's reply after 300 ms, one after SetBrightness gives up (left for the next
+        /// request), and card replies that come in two parts.
+        /// </summary>
+        [Theory]
+        [InlineData("", true)]
+        [InlineData("--late 300", true)]
+        [InlineData("--late 1500", false)]
+        [InlineData("--split 300", true)]
+        public void ControlBoardKeepsTheNovastarControllerAtTheRecordsBrightness(string slow, bool setAnswered)
         {
-            using (Device novastar = Device.Serial("ttyUSB3", "novastar.py", "--brightness 255"))
+            using (Device novastar = Device.Serial("ttyUSB3", "novastar.py", "--brightness 255 " + slow))
             {
                 try
                 {
@@ -300,6 +308,11 @@ namespace UnityLiteService.Tests
                     });
                     Assert.Equal(new[] { "brightness 153" }, novastar.LogLines);
                     Assert.Equal(60, new NovastarCtrl().GetBrightness(NovastarCtrl.controllers[0]));
+                    Assert.Equal(1, NovastarCtrl.controllers[0].PortDetails[0]);
+
+                    Assert.Equal(setAnswered, new NovastarCtrl().SetBrightness(50, NovastarCtrl.controllers[0]));
+                    Assert.True(Device.Wait(() => novastar.LogLines.Length == 2));
+                    Assert.Equal(50, new NovastarCtrl().GetBrightness(NovastarCtrl.controllers[0]));
                 }
                 finally
                 {
@@ -346,14 +359,19 @@ namespace UnityLiteService.Tests
         [Theory]
         [InlineData("BT_PDB_CMD VN 0", "PDB firmware version 3.2.7", LOG_TYPE.SUCCESS)]
         [InlineData("BT_PDB_CMD BV 0", "Battery voltage: 12.20", LOG_TYPE.SUCCESS)]
+        [InlineData("BT_PDB_CMD VN 0", "Failed - Call command failed", LOG_TYPE.ERROR, "10")]
+        [InlineData("BT_PDB_CMD BV 0", "Call command failed", LOG_TYPE.ERROR, "10")]
         [InlineData("BT_PDB_CMD ON 12", "Failed - Call command failed", LOG_TYPE.ERROR)]
         [InlineData("BT_PDB_CMD ZZ 0", "Failed - failed to run BT PDB Command", LOG_TYPE.ERROR)]
         [InlineData("BT_PDB_CMD ON;reboot 1", "Failed - invalid arguments", LOG_TYPE.ERROR)]
         [InlineData("BT_PDB_CMD VN", "Failed - Exception calling command", LOG_TYPE.ERROR)]
-        public void BtPdbCmdReadsTheExitCodeAndTheValueLines(string line, string result, LOG_TYPE type)
+        public void BtPdbCmdReadsTheExitCodeAndTheValueLines(string line, string result, LOG_TYPE type, string exit = null)
         {
             Environment.SetEnvironmentVariable("PDB_STATE", Path.Combine(Device.WorkDir, "pdb" + Guid.NewGuid().ToString("N")));
-            Assert.Equal(result, Run(line, out LOG_TYPE actual).TrimEnd('\r'));
+            Environment.SetEnvironmentVariable("PDB_EXIT", exit);
+            string answer = Run(line, out LOG_TYPE actual).TrimEnd('\r');
+            Environment.SetEnvironmentVariable("PDB_EXIT", null);
+            Assert.Equal(result, answer);
             Assert.Equal(type, actual);
         }
     }
