@@ -209,7 +209,7 @@ namespace ComPortTest
         {
             string[] ports = SerialPort.GetPortNames();
 
-            string seriasNumber = "120040";
+            string serialNumber = "120040";
             foreach (string port in ports)
             {
                 Console.WriteLine("Trying port : " + port);
@@ -238,7 +238,7 @@ namespace ComPortTest
                         // Only a port whose version reply holds this serial number is queried
                         // further. Other ports are closed by the using block and the search goes
                         // on.
-                        if (resp.Contains(seriasNumber))
+                        if (resp.Contains(serialNumber))
                         {
                             serialPort.Write("<t>");//temp
                             Thread.Sleep(200);

@@ -16,13 +16,13 @@ namespace UnityConfig
             {
                 // The platform is read on every access and never cached, so repeated calls always
                 // give the same answer for the process.
-                OperatingSystem ffos = Environment.OSVersion;
+                OperatingSystem os = Environment.OSVersion;
 
                 // Win32Windows (the 9x family) is not listed, so on that platform both IsWindows
                 // and IsLinux return false.
-                return ((ffos.Platform == PlatformID.Win32NT) || 
-                    (ffos.Platform == PlatformID.WinCE) || 
-                    (ffos.Platform == PlatformID.Win32S) );
+                return ((os.Platform == PlatformID.Win32NT) || 
+                    (os.Platform == PlatformID.WinCE) || 
+                    (os.Platform == PlatformID.Win32S) );
             }
         }
 

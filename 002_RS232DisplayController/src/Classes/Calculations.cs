@@ -23,12 +23,11 @@ namespace RS232_Display_Controller.Classes
         public static string ConvertStringToHex(string asciiString)
         {
             string hex = "";
-            string input = asciiString;
-            for (int i = 0; i < input.Length; i++)
+            for (int i = 0; i < asciiString.Length; i++)
             {
-                int n = input[i];
+                int n = asciiString[i];
 
-                hex += String.Format("{0:x2}", (uint)Convert.ToUInt32(n.ToString()));
+                hex += String.Format("{0:x2}", Convert.ToUInt32(n.ToString()));
             }
 
             return hex;

@@ -312,7 +312,7 @@ namespace RS232_Display_Controller.Classes
             return null;
         }
 
-        public bool ExecuteRSCommand(RSCommand rs, RSMonitoringTask rsMonitor, out string response)
+        public bool ExecuteRSCommand(RSCommand rs, RSMonitoringTask task, out string response)
         {
             try
             {
@@ -331,7 +331,7 @@ namespace RS232_Display_Controller.Classes
                 }
                 else
                 {
-                    result = ComController.comController.SendCommandNew(message, rsMonitor.monitorId, this.RSCallback, ref reqId, ComController.comController.GetScreenBuilder().GetCommunicationsMessageType());
+                    result = ComController.comController.SendCommandNew(message, task.monitorId, this.RSCallback, ref reqId, ComController.comController.GetScreenBuilder().GetCommunicationsMessageType());
                 }
 
                 if (result == true)

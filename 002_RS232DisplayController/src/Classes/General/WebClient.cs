@@ -34,16 +34,16 @@ namespace RS232_Display_Controller.Classes.General
                         if (data != null)
                         {
                             string datastring = "";
-                            int count2 = 0;
+                            int fieldCount = 0;
                             // transform namevaluecollection to body of post as string
                             foreach (string k in data)
                             {
-                                if (count2 > 0)
+                                if (fieldCount > 0)
                                 {
                                     datastring += "&";
                                 }
                                 datastring += Uri.EscapeDataString(k).Replace("%20", "+") + "=" + Uri.EscapeDataString(data[k]).Replace("%20", "+");
-                                count2++;
+                                fieldCount++;
                             }
 
                             var bytes = System.Text.Encoding.UTF8.GetBytes(datastring);
@@ -75,8 +75,7 @@ namespace RS232_Display_Controller.Classes.General
                             // get request response
                             using (var wc = new WebClient())
                             {
-                                var data2 = wc.DownloadData(URI);
-                                return wc.Encoding.GetString(data2);
+                                return wc.Encoding.GetString(wc.DownloadData(URI));
                             }
                         }
                     }
@@ -107,7 +106,7 @@ namespace RS232_Display_Controller.Classes.General
         {
             try
             {
-                byte[] data2 = null;
+                byte[] responseBytes = null;
 
                 if (data != null)
                 {
@@ -115,19 +114,17 @@ namespace RS232_Display_Controller.Classes.General
                     {
                         // UploadValues sends the same form encoding that the Windows path builds
                         // by hand.
-                        data2 = wc.UploadValues(URI.AbsoluteUri, data);
+                        responseBytes = wc.UploadValues(URI.AbsoluteUri, data);
                     }
                 }
                 else
                 {
                     using (var wc = new WebClientCustom())
                     {
-                        data2 = wc.DownloadData(URI);
-                        return wc.Encoding.GetString(data2);
+                        return wc.Encoding.GetString(wc.DownloadData(URI));
                     }
                 }
-                string response = System.Text.Encoding.UTF8.GetString(data2);
-                return response;
+                return System.Text.Encoding.UTF8.GetString(responseBytes);
             }
             catch (Exception ex)
             {
