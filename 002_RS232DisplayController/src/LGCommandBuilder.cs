@@ -26,12 +26,12 @@ namespace RS232_Display_Controller
                 {
                     // The ID is decimal, not hex, padded to two digits: 7 gives "07", 42 gives
                     // "42".
-                    string hexId = System.Convert.ToString(i);
-                    if (hexId.Length == 1)
+                    string screenId = System.Convert.ToString(i);
+                    if (screenId.Length == 1)
                     {
-                        hexId = "0" + hexId;
+                        screenId = "0" + screenId;
                     }
-                    screenIds.Add(System.Convert.ToString(i), hexId);
+                    screenIds.Add(System.Convert.ToString(i), screenId);
                 }
 
                 // "*" maps to "00", which is also what "0" maps to from the loop above.
@@ -78,18 +78,18 @@ namespace RS232_Display_Controller
 		{
 		    try
             {
-                string hexId;
+                string screenId;
                 // An ID missing from the table falls back to the "*" entry, so unknown IDs address
                 // "00".
-                if (!screenIds.TryGetValue(destinationId, out hexId))
+                if (!screenIds.TryGetValue(destinationId, out screenId))
                 {
-                    hexId = screenIds["*"];
+                    screenId = screenIds["*"];
                 }
                 if (!command.Equals(""))
                 {
                     // Every "ID" in the command text is replaced, so no other part of the command
                     // may contain those two letters.
-                    command = command.Replace("ID", hexId);
+                    command = command.Replace("ID", screenId);
                 }
 
             }
@@ -119,17 +119,17 @@ namespace RS232_Display_Controller
             response.dataBytes = buff;
 
             //Convert byte array to string message
-            List<string> hexValues = new List<string>();
+            List<string> chars = new List<string>();
             foreach (byte currentByte in buff)
             {
                 // Each byte becomes one character by its code value, with no text decoding.
-                hexValues.Add(System.Convert.ToChar(currentByte).ToString());
+                chars.Add(System.Convert.ToChar(currentByte).ToString());
             }
             string data = "";
             // The last byte of the buffer is dropped, so an empty buffer gives an empty string.
-            for (int i = 0; i < hexValues.Count - 1; i++)
+            for (int i = 0; i < chars.Count - 1; i++)
             {
-                data += hexValues[i];
+                data += chars[i];
             }
             response.data = data;            
 
@@ -143,16 +143,16 @@ namespace RS232_Display_Controller
             response.dataBytes = buff;
 
             //Convert byte array to string message
-            List<string> hexValues = new List<string>();
+            List<string> chars = new List<string>();
             foreach (byte currentByte in new System.ArraySegment<byte>(buff, 0, byteLength))
             {
                 // Only the byteLength bytes received are read, not the rest of the buffer.
-                hexValues.Add(System.Convert.ToChar(currentByte).ToString());
+                chars.Add(System.Convert.ToChar(currentByte).ToString());
             }
             string data = "";
-            for (int i = 0; i < hexValues.Count - 1; i++)
+            for (int i = 0; i < chars.Count - 1; i++)
             {
-                data += hexValues[i];
+                data += chars[i];
             }
             response.data = data;
 

@@ -63,12 +63,12 @@ namespace RS232_Display_Controller
                         clientSoc.Send(byData);
                         // Only one Receive call is made, so a reply arriving in several pieces is
                         // read only in part.
-                        int i = clientSoc.Receive(buffer);
+                        int bytesReceived = clientSoc.Receive(buffer);
                         // Only the bytes received are kept, so the reply's dataBytes holds no unused buffer.
-                        Array.Resize(ref buffer, i);
+                        Array.Resize(ref buffer, bytesReceived);
                         // The reply is parsed by the controller's current builder, which must be
                         // the one that built the message.
-                        result = comController.GetScreenBuilder().BuildResponseNew(buffer, i);
+                        result = comController.GetScreenBuilder().BuildResponseNew(buffer, bytesReceived);
 
                         clientSoc.Shutdown(SocketShutdown.Both);
                         clientSoc.Close();

@@ -49,7 +49,7 @@ namespace RS232_Display_Controller.COMController
 
         private ScreenCommandBuilder builder = null;
         private SerialPort port = null;
-        private LANPort lanPORT;
+        private LANPort lanPort;
 
         public SerialPort Port
         {
@@ -62,7 +62,7 @@ namespace RS232_Display_Controller.COMController
         {
             get
             {
-                return lanPORT;
+                return lanPort;
             }
         }
         CommunicationType communicationTypeActive = CommunicationType.Serial;
@@ -118,9 +118,9 @@ namespace RS232_Display_Controller.COMController
                 }
                 else
                 {
-                    // For LAN, lanPORT is set only when the controller was built for LAN, so
+                    // For LAN, lanPort is set only when the controller was built for LAN, so
                     // switching CommunicationTypeActive afterwards makes this throw.
-                    return SocketCommunicator.IsPortOpenOnIP(lanPORT.IP, lanPORT.Port, logger);
+                    return SocketCommunicator.IsPortOpenOnIP(lanPort.IP, lanPort.Port, logger);
                 }
             }
         }
@@ -191,7 +191,7 @@ namespace RS232_Display_Controller.COMController
             }
             else
             {
-                lanPORT = new LANPort(ip, portNum);
+                lanPort = new LANPort(ip, portNum);
                 logger("RS232 LAN IP: " + ip + ", Port: " + portNum);
             }
         }
@@ -373,7 +373,7 @@ namespace RS232_Display_Controller.COMController
             else
             {
                 // On LAN no reader thread starts and responseCallback is never called.
-                success = SocketCommunicator.SendSocketMessage(lanPORT.IP, lanPORT.Port, builtCommand, this, logger, messageType).success;
+                success = SocketCommunicator.SendSocketMessage(lanPort.IP, lanPort.Port, builtCommand, this, logger, messageType).success;
             }
             return success;
         }
@@ -387,13 +387,13 @@ namespace RS232_Display_Controller.COMController
 
         public bool SendCompleteCommand(String command, ResponseReceivedDelegate responseCallback, ref String error, ScreenCommandBuilder.CommunicationsMessageType messageType = ScreenCommandBuilder.CommunicationsMessageType.HEX)
         {
-            bool returnData = false;
+            bool success = false;
             try
             {
                 if (communicationTypeActive == CommunicationType.Serial)
                 {
                     command = builder.BuildCompleteCommand(command);
-                    returnData = SendCommand(command, responseCallback != null, ref error, messageType);
+                    success = SendCommand(command, responseCallback != null, ref error, messageType);
 
                     if (responseCallback != null)
                     {
@@ -405,7 +405,7 @@ namespace RS232_Display_Controller.COMController
                 else
                 {
                     // On LAN the command goes as given, without BuildCompleteCommand.
-                    returnData = SocketCommunicator.SendSocketMessage(lanPORT.IP, lanPORT.Port, command, this, logger, messageType).success;
+                    success = SocketCommunicator.SendSocketMessage(lanPort.IP, lanPort.Port, command, this, logger, messageType).success;
 
                 }
             }
@@ -413,7 +413,7 @@ namespace RS232_Display_Controller.COMController
             {
                 logger("Unable to Send Complete Command!");
             }
-            return returnData;
+            return success;
         }
 
         

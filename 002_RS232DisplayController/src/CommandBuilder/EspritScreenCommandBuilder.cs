@@ -89,17 +89,17 @@ namespace RS232_Display_Controller.CommandBuilder
             response.dataBytes = buff;
 
             //Convert byte array to string message
-            List<string> hexValues = new List<string>();
+            List<string> chars = new List<string>();
             // The full buffer is read, whatever the count of bytes received.
             foreach (byte currentByte in buff)
             {
-                hexValues.Add(Convert.ToChar(currentByte).ToString());
+                chars.Add(Convert.ToChar(currentByte).ToString());
             }
             string data = "";
             // The last byte is left out of the text.
-            for (int i = 0; i < hexValues.Count - 1; i++)
+            for (int i = 0; i < chars.Count - 1; i++)
             {
-                data += hexValues[i];
+                data += chars[i];
             }
             response.data = data;
 
@@ -113,15 +113,15 @@ namespace RS232_Display_Controller.CommandBuilder
             response.dataBytes = buff;
 
             //Convert byte array to string message
-            List<string> hexValues = new List<string>();
+            List<string> chars = new List<string>();
             foreach (byte currentByte in new ArraySegment<byte>(buff, 0, byteLength))
             {
-                hexValues.Add(Convert.ToChar(currentByte).ToString());
+                chars.Add(Convert.ToChar(currentByte).ToString());
             }
             string data = "";
-            for (int i = 0; i < hexValues.Count - 1; i++)
+            for (int i = 0; i < chars.Count - 1; i++)
             {
-                data += hexValues[i];
+                data += chars[i];
             }
             response.data = data;
 

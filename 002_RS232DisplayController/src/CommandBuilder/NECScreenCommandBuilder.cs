@@ -225,13 +225,7 @@ namespace RS232_Display_Controller.CommandBuilder
             CommandResponse response = new CommandResponse();
             response.success = true;
             response.dataBytes = buff;
-            List<string> bString = new List<string>();
-            foreach (byte b in buff)
-            {
-                bString.Add(Convert.ToChar(b).ToString());
-            }
-            var data = RS232_Display_Controller.Classes.Calculations.ByteArrayToHexaString(buff.Take(byteLength).ToArray());
-            response.data = data;
+            response.data = RS232_Display_Controller.Classes.Calculations.ByteArrayToHexaString(buff.Take(byteLength).ToArray());
             return response;
         }
 
@@ -269,7 +263,7 @@ namespace RS232_Display_Controller.CommandBuilder
         /// </summary>
         public override string BuildCommandWithParamsData(string currentMessage, string paramsData)
         {
-            var response = currentMessage;
+            var message = currentMessage;
             try
             {
                 var arrayToAdd = "";
@@ -295,13 +289,13 @@ namespace RS232_Display_Controller.CommandBuilder
                     arrayToAdd += paramsDataChunks[i];
                 }
 
-                response = response.Replace("H" + currentSize, arrayToAdd);
+                message = message.Replace("H" + currentSize, arrayToAdd);
             }
             catch (Exception)
             {
 
             }
-            return response;
+            return message;
         }
 
         public override string GetParamsData()
