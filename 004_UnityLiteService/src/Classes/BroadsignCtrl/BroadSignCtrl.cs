@@ -29,8 +29,8 @@ namespace Unity_Lite_Service.Classes.BroadsignCtrl
             public string DayPartID { get; set; } = string.Empty;
             public string BundleID { get; set; } = string.Empty;
             public string BundleName { get; set; } = string.Empty;
-            public string AddCopyID { get; set; } = string.Empty;
-            public string AddCopyName { get; set; } = string.Empty;
+            public string AdCopyID { get; set; } = string.Empty;
+            public string AdCopyName { get; set; } = string.Empty;
             public string AdCopyOriginalFilename { get; set; } = string.Empty;
         }
     }

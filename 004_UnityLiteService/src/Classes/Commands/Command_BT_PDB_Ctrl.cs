@@ -57,12 +57,12 @@ namespace Unity_Lite_Service.Classes.Commands
                 // success.
                 if (returnValues.Count == 1)
                 {
-                    var lastOK = returnValues[0].Split(new[] { ',' }).ToList();
-                    if (lastOK.Count == 2)
+                    var exitParts = returnValues[0].Split(new[] { ',' }).ToList();
+                    if (exitParts.Count == 2)
                     {
-                        if (lastOK[0] == "Exit")
+                        if (exitParts[0] == "Exit")
                         {
-                            if (lastOK[1] == "0")
+                            if (exitParts[1] == "0")
                             {
                                 result = $"Successfully called command";
                                 return LOG_TYPE.SUCCESS;

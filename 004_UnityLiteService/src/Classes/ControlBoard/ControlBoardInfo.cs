@@ -661,12 +661,12 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                                         // exactly 5 parts; parts 1-3 are name:value pairs and the
                                         // rest are ignored. For example, "t;A:21;B:22;C:23;" gives
                                         // A=21, B=22, C=23.
-                                        string tStart = sp.ReadExisting().Replace("<", string.Empty).Replace(">", string.Empty).Replace("\r", string.Empty).Replace(" ", string.Empty);
-                                        List<string> temperature = tStart.Split(';').ToList();
+                                        string temperatureReply = sp.ReadExisting().Replace("<", string.Empty).Replace(">", string.Empty).Replace("\r", string.Empty).Replace(" ", string.Empty);
+                                        List<string> temperature = temperatureReply.Split(';').ToList();
                                         int iTemp = 0;
                                         if (temperature.Count == 5)
                                         {
-                                            string[] split = temperature[1].Split(':').ToList().ToArray();
+                                            string[] split = temperature[1].Split(':');
                                             if (split.Length == 2 && split[1] != null)
                                             {
                                                 // TryParse sets 0 on failure, so a non-integer value
@@ -677,13 +677,13 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                                                 // repeated across replies makes Add throw.
                                                 returnDic.Add(split[0], iTemp.ToString());
                                             }
-                                            split = temperature[2].Split(':').ToList().ToArray();
+                                            split = temperature[2].Split(':');
                                             if (split.Length == 2 && split[1] != null)
                                             {
                                                 int.TryParse(split[1], out iTemp);
                                                 returnDic.Add(split[0], iTemp.ToString());
                                             }
-                                            split = temperature[3].Split(':').ToList().ToArray();
+                                            split = temperature[3].Split(':');
                                             if (split.Length == 2 && split[1] != null)
                                             {
                                                 int.TryParse(split[1], out iTemp);
@@ -692,25 +692,25 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                                         }
                                         sp.Write("<h>");
                                         Thread.Sleep(200);
-                                        string hStart = sp.ReadExisting().Replace("<", string.Empty).Replace(">", string.Empty).Replace("\r", string.Empty).Replace(" ", string.Empty);
-                                        List<string> humidity = hStart.Split(';').ToList();
+                                        string humidityReply = sp.ReadExisting().Replace("<", string.Empty).Replace(">", string.Empty).Replace("\r", string.Empty).Replace(" ", string.Empty);
+                                        List<string> humidity = humidityReply.Split(';').ToList();
                                         // Humidity replies must split into exactly 4 parts, again
                                         // using parts 1-3.
                                         if (humidity.Count == 4)
                                         {
-                                            string[] split = humidity[1].Split(':').ToList().ToArray();
+                                            string[] split = humidity[1].Split(':');
                                             if (split.Length == 2 && split[1] != null)
                                             {
                                                 int.TryParse(split[1], out iTemp);
                                                 returnDic.Add(split[0], iTemp.ToString());
                                             }
-                                            split = humidity[2].Split(':').ToList().ToArray();
+                                            split = humidity[2].Split(':');
                                             if (split.Length == 2 && split[1] != null)
                                             {
                                                 int.TryParse(split[1], out iTemp);
                                                 returnDic.Add(split[0], iTemp.ToString());
                                             }
-                                            split = humidity[3].Split(':').ToList().ToArray();
+                                            split = humidity[3].Split(':');
                                             if (split.Length == 2 && split[1] != null)
                                             {
                                                 int.TryParse(split[1], out iTemp);
@@ -719,25 +719,25 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                                         }
                                         sp.Write("<D>");
                                         Thread.Sleep(200);
-                                        string dStart = sp.ReadExisting().Replace("<", string.Empty).Replace(">", string.Empty).Replace("\r", string.Empty).Replace(" ", string.Empty);
-                                        List<string> distance = dStart.Split(';').ToList();
+                                        string distanceReply = sp.ReadExisting().Replace("<", string.Empty).Replace(">", string.Empty).Replace("\r", string.Empty).Replace(" ", string.Empty);
+                                        List<string> distance = distanceReply.Split(';').ToList();
                                         // Same rule as humidity: exactly 4 parts, with parts 1-3
                                         // read as name:value.
                                         if (distance.Count == 4)
                                         {
-                                            string[] split = distance[1].Split(':').ToList().ToArray();
+                                            string[] split = distance[1].Split(':');
                                             if (split.Length == 2 && split[1] != null)
                                             {
                                                 int.TryParse(split[1], out iTemp);
                                                 returnDic.Add(split[0], iTemp.ToString());
                                             }
-                                            split = distance[2].Split(':').ToList().ToArray();
+                                            split = distance[2].Split(':');
                                             if (split.Length == 2 && split[1] != null)
                                             {
                                                 int.TryParse(split[1], out iTemp);
                                                 returnDic.Add(split[0], iTemp.ToString());
                                             }
-                                            split = distance[3].Split(':').ToList().ToArray();
+                                            split = distance[3].Split(':');
                                             if (split.Length == 2 && split[1] != null)
                                             {
                                                 int.TryParse(split[1], out iTemp);
@@ -748,15 +748,15 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                                         // Fan replies get only 100 ms, compared with 200 ms for
                                         // the readings above.
                                         Thread.Sleep(100);
-                                        string lStart = sp.ReadExisting().Replace("<", string.Empty).Replace(">", string.Empty).Replace("\r", string.Empty).Replace(" ", string.Empty);
-                                        Console.WriteLine(lStart);
-                                        List<string> leftRpm = lStart.Split(';').ToList();
+                                        string leftRpmReply = sp.ReadExisting().Replace("<", string.Empty).Replace(">", string.Empty).Replace("\r", string.Empty).Replace(" ", string.Empty);
+                                        Console.WriteLine(leftRpmReply);
+                                        List<string> leftRpm = leftRpmReply.Split(';').ToList();
                                         // Must give exactly 3 parts. Part 1 holds four
                                         // comma-separated speeds stored in order as A1, A2, B1,
                                         // B2, e.g. "1200,1180,0,0".
                                         if (leftRpm.Count == 3)
                                         {
-                                            string[] split = leftRpm[1].Split(',').ToList().ToArray();
+                                            string[] split = leftRpm[1].Split(',');
                                             if (split.Length == 4)
                                             {
                                                 if (split[0] != null)
@@ -783,12 +783,12 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                                         }
                                         sp.Write("<RP1>");
                                         Thread.Sleep(100);
-                                        string rStart = sp.ReadExisting().Replace("<", string.Empty).Replace(">", string.Empty).Replace("\r", string.Empty).Replace(" ", string.Empty);
-                                        Console.WriteLine(rStart);
-                                        List<string> rightRpm = rStart.Split(';').ToList();
+                                        string rightRpmReply = sp.ReadExisting().Replace("<", string.Empty).Replace(">", string.Empty).Replace("\r", string.Empty).Replace(" ", string.Empty);
+                                        Console.WriteLine(rightRpmReply);
+                                        List<string> rightRpm = rightRpmReply.Split(';').ToList();
                                         if (rightRpm.Count == 3)
                                         {
-                                            string[] split = rightRpm[1].Split(',').ToList().ToArray();
+                                            string[] split = rightRpm[1].Split(',');
                                             if (split.Length == 4)
                                             {
                                                 if (split[0] != null)

@@ -425,7 +425,6 @@ namespace Unity_Lite_Service.Classes.ControlBoard
         public static int GetCardCount(ControllerPort cPort, int port, int receivingCards = 10)
         {
             int cardcount = 0;
-            MonitoringData md = new MonitoringData();
 
             try
             {
@@ -462,7 +461,7 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                         data.Add(0x00);
                         data.Add(0x32); //receiving card.
                         data.Add(Source);  // source
-                        data.Add(0x00);    // dst addr
+                        data.Add(ReceivingCardAddress);    // dst addr
                         data.Add(0x01);
                         data.Add((byte)port);
 
@@ -539,9 +538,9 @@ namespace Unity_Lite_Service.Classes.ControlBoard
 
                             // Byte 2 of the reply carries the status. A reply shorter than three
                             // bytes throws here and the method returns the count so far.
-                            switch (ret[2])
+                            switch ((ResponseCode)ret[2])
                             {
-                                case 0x00:
+                                case ResponseCode.OK:
 
                                     // Reply length field sits at bytes 16-17, matching the request
                                     // header, and the payload starts at byte 18.
@@ -559,7 +558,7 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                                     cardcount++;
                                     break;
 
-                                case 0x01:
+                                case ResponseCode.Timeout:
 
                                     NoResponse++;
 
@@ -661,7 +660,6 @@ namespace Unity_Lite_Service.Classes.ControlBoard
         public static List<ReceivingCardData> GetMonitoringData(ControllerPort cPort)
         {
             List<ReceivingCardData> cards = new List<ReceivingCardData>();
-            MonitoringData md = new MonitoringData();
 
             try
             {
@@ -692,7 +690,7 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                             data.Add(0x00);
                             data.Add(0x32); //receiving card.
                             data.Add(Source);  // source
-                            data.Add(0x00);    // dst addr
+                            data.Add(ReceivingCardAddress);    // dst addr
                             data.Add(0x01);
                             data.Add((byte)r.Key);
 
@@ -761,9 +759,9 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                             {
                                 cPort.port.Read(ret, 0, ret.Length);
 
-                                switch (ret[2])
+                                switch ((ResponseCode)ret[2])
                                 {
-                                    case 0x00:
+                                    case ResponseCode.OK:
 
                                         short length = BitConverter.ToInt16(new byte[] { ret[16], ret[17] }, 0);
 
@@ -798,13 +796,13 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                                             // Payload byte 3 uses the same bit 7 as a validity
                                             // flag, and its low seven bits are the voltage in
                                             // tenths.
-                                            byte RunStatus2 = returned[3];
+                                            byte VoltStatus = returned[3];
 
-                                            if ((RunStatus2 & (byte)DataCheckBits.TempValidity) == (byte)DataCheckBits.TempValidity)
+                                            if ((VoltStatus & (byte)DataCheckBits.TempValidity) == (byte)DataCheckBits.TempValidity)
                                             {
                                                 // For example 0xB2 (178) minus 128 gives 50, which
                                                 // formats as "5.0".
-                                                int volt = RunStatus2 - 128;
+                                                int volt = VoltStatus - 128;
                                                 string voltage = (volt / 10.0f).ToString(".0");
 
                                                 rd.Volt = voltage;
@@ -816,7 +814,7 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                                                 cards.Add(rd);
                                         break;
 
-                                    case 0x01:
+                                    case ResponseCode.Timeout:
 
                                         // Status 0x01 and an empty reply both add a placeholder
                                         // with every field "0", so the card still takes a slot in
@@ -948,12 +946,10 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                     {
                         cPort.port.Read(ret, 0, ret.Length);
 
-                        byte check = ret[2];
-
-                        switch (check)
+                        switch ((ResponseCode)ret[2])
                         {
 
-                            case 0:
+                            case ResponseCode.OK:
                                 // Converts the 0-255 device value to a percentage. For example 127
                                 // gives 12700 / 255 = 49.8, which rounds to 50.
                                 int bright = (int)Math.Round((ret[18] * 100.0) / 255.0);
@@ -1091,12 +1087,10 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                     {
                         cPort.port.Read(ret, 0, ret.Length);
 
-                        byte check = ret[2];
-
-                        switch (check)
+                        switch ((ResponseCode)ret[2])
                         {
 
-                            case 0:
+                            case ResponseCode.OK:
                                 CurrentBrightness = brightness;
                                 return true;
 
@@ -1170,7 +1164,7 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                         0x00, //Cmd
                         0x15,
 
-                        0xFE, //Source
+                        Source, //Source
                         0x00, //DstAddr
                         0x00,
                         0x00,
@@ -1213,26 +1207,23 @@ namespace Unity_Lite_Service.Classes.ControlBoard
                     }
                     else
                     {
-                        string v = string.Empty;
-                        BoardVersion = v;
-                        return v;
+                        BoardVersion = string.Empty;
+                        return BoardVersion;
                     }
 
                 }
                 else
                 {
                     Log.WriteToLog("NovaCtrl-Serial Port is NULL", Log.LogType.WARNING, true);
-                    string v = string.Empty;
-                    BoardVersion = v;
-                    return v;
+                    BoardVersion = string.Empty;
+                    return BoardVersion;
                 }
             }
             catch (Exception e)
             {
                 Log.WriteToLog("NovaCtrl-Exception getting Version : " + e.Message, Log.LogType.ERROR, true);
-                string v = string.Empty;
-                BoardVersion = v;
-                return v;
+                BoardVersion = string.Empty;
+                return BoardVersion;
             }
             finally
             {

@@ -46,15 +46,15 @@ namespace Unity_Lite_Service.Classes.Extensions
                 string sourceAppsDir = executingDir + Path.DirectorySeparatorChar + "apps" + Path.DirectorySeparatorChar;
                 // Only top-level files are taken, not subfolders. A missing source folder throws
                 // and is logged below.
-                string[] scriptFiles = Directory.GetFiles(sourceAppsDir);
+                string[] appFiles = Directory.GetFiles(sourceAppsDir);
 
-                foreach (string scriptFile in scriptFiles)
+                foreach (string appFile in appFiles)
                 {
-                    string newScriptFile = Path.Combine(Config.RootAppsDirectory, Path.GetFileName(scriptFile));
+                    string newAppFile = Path.Combine(Config.RootAppsDirectory, Path.GetFileName(appFile));
                     // Overwrite is on, so each start replaces the data copies with the bundled
                     // ones.
-                    File.Copy(scriptFile, newScriptFile, true);
-                    Log.WriteToLog("Copied App: " + scriptFile + " to; " + newScriptFile, Log.LogType.INFO, true);
+                    File.Copy(appFile, newAppFile, true);
+                    Log.WriteToLog("Copied App: " + appFile + " to; " + newAppFile, Log.LogType.INFO, true);
                 }
             }
             catch (Exception e)
