@@ -20,7 +20,7 @@ namespace Unity_Lite_Service
         /// <summary>
         /// Plain concatenation, so RootDataDirectory must end with a path separator.
         /// </summary>
-        public static string PluginDataFile = Config.RootDataDirectory + "plugins.json";
+        public static string PluginDataFilePath = Config.RootDataDirectory + "plugins.json";
         // Set the initial plugin prefix, this can be changed
         public static String PLUGINS_PREFIX = "Plugins_";
         // List of plugins
@@ -123,7 +123,7 @@ namespace Unity_Lite_Service
 
                         // If the data file was missing or unreadable, Data is null and the lookup
                         // returns false through its catch, so every plugin starts disabled.
-                        bool enable = isPluginEnabled(Data, pluginHandler.name);
+                        bool enable = IsPluginEnabledInDataFile(Data, pluginHandler.name);
                         pluginHandler.enabled = enable;
 
                         // Add the plugin to the loaded list of plugins
@@ -390,7 +390,7 @@ namespace Unity_Lite_Service
         /// Looks up the stored flag in the data file entries. A null list ends in the catch and
         /// gives false.
         /// </summary>
-        public bool isPluginEnabled(List<PluginDataFile> plugins, String name)
+        public bool IsPluginEnabledInDataFile(List<PluginDataFile> plugins, String name)
         {
             try
             {
@@ -613,7 +613,7 @@ namespace Unity_Lite_Service
             try {
                 // Serialize it
                 String json = JsonConvert.SerializeObject(loadedPlugins, Formatting.Indented);
-                Common.SaveDataToFile(json, PluginDataFile);
+                Common.SaveDataToFile(json, PluginDataFilePath);
             }
             catch (Exception e)
             {
@@ -625,7 +625,7 @@ namespace Unity_Lite_Service
         {
             try
             {
-                String json = File.ReadAllText(PluginDataFile);
+                String json = File.ReadAllText(PluginDataFilePath);
 
                 Unity_Lite_Service.Log.WriteToLog("Plugin JSON: " + json, Unity_Lite_Service.Log.LogType.INFO, true);
 

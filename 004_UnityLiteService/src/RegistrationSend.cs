@@ -29,13 +29,13 @@ namespace Unity_Lite_Service
 
         }//SendRegistrationStatus
 
-        public static void SendRegistrationMessage(TcpClient client, string message1, bool forwardToGUI)
+        public static void SendRegistrationMessage(TcpClient client, string message, bool forwardToGUI)
         {
 
             try
             {
                 // Construct Data In Array
-                string[] contents = { Request_Data.RequestTypes.RegistrationMessageID, Request_Data.RequestTypes.RequestRegistrationMessageMessageID, message1 };
+                string[] contents = { Request_Data.RequestTypes.RegistrationMessageID, Request_Data.RequestTypes.RequestRegistrationMessageMessageID, message };
                 string messageToSend = LocalOutgoingMessages.ParseOutgoingMessage(contents);
 
                 LocalOutgoingMessages.WriteMessageToClient(client, messageToSend, forwardToGUI);

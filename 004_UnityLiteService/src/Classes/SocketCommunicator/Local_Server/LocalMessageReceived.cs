@@ -78,7 +78,7 @@ namespace Unity_Lite_Service.Classes.SocketCommunicator.Local_Server
                     else if (splitmsg[0].Equals(RequestTypes.VerboseMessageID, StringComparison.OrdinalIgnoreCase))
                     {
                         splitmsg = splitmsg.Skip(1).ToArray();
-                        new Verboserequest(client, splitmsg);
+                        new VerboseRequest(client, splitmsg);
                     }
                 }
             }

@@ -118,7 +118,7 @@ namespace Unity_Lite_Service.Classes.SocketCommunicator.Local_Server.Request_Dat
         {
             try
             {
-                ConfigSend.SendStealthStarStatus(client, UnityController.Config.ConfigBase.stealthStart, false);
+                ConfigSend.SendStealthStartStatus(client, UnityController.Config.ConfigBase.stealthStart, false);
             }
             catch (Exception ex)
             {

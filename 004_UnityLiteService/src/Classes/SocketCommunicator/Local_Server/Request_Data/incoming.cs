@@ -8,13 +8,13 @@ namespace Unity_Lite_Service.Classes.SocketCommunicator.Local_Server.Request_Dat
     /// <summary>
     /// Switches detailed logging on request. It only acts; no reply is written back to the client.
     /// </summary>
-    class Verboserequest
+    class VerboseRequest
     {
         /// <summary>
         /// All handling runs inside the constructor, so constructing the object is what serves the
         /// request. No exception escapes it.
         /// </summary>
-        public Verboserequest(TcpClient client, string[] messages)
+        public VerboseRequest(TcpClient client, string[] messages)
         {
             try
             {
@@ -66,7 +66,7 @@ namespace Unity_Lite_Service.Classes.SocketCommunicator.Local_Server.Request_Dat
         }
     }
     /// <summary>
-    /// Answers network queries from within its constructor, like Verboserequest. Exceptions are
+    /// Answers network queries from within its constructor, like VerboseRequest. Exceptions are
     /// logged and never escape.
     /// </summary>
     class NetworkRequest
@@ -276,7 +276,7 @@ namespace Unity_Lite_Service.Classes.SocketCommunicator.Local_Server.Request_Dat
         //Verbose Messages
         public static string VerboseMessageID = "verbose";
         /// <summary>
-        /// Verboserequest compares these against the first message element. The two values differ,
+        /// VerboseRequest compares these against the first message element. The two values differ,
         /// so at most one branch can match.
         /// </summary>
         public static string RequestDisableVerboseMessageID = "request-verbose-disable";

@@ -118,7 +118,7 @@ namespace Unity_Lite_Service.Classes.SocketCommunicator.Local_Server.Send_Data
         /// <summary>
         /// Despite the method name, the reply carries the taskbar startup request ID.
         /// </summary>
-        public static void SendStealthStarStatus(TcpClient client, bool status, bool forwardToGUI)
+        public static void SendStealthStartStatus(TcpClient client, bool status, bool forwardToGUI)
         {
             try {
                 // Convert.ToString(bool) produces "True" or "False". This differs from the 1/0

@@ -75,13 +75,13 @@ namespace Unity_Lite_Service.Classes.SocketCommunicator.Local_Server.Send_Data
             }
         }
         /// <summary>
-        /// Whatever string arrives as mac is sent as the location value. No lookup happens here.
+        /// Whatever string arrives as location is sent unchanged. No lookup happens here.
         /// </summary>
-        public static void SendLocation(TcpClient client, string mac, bool forwardToGUI)
+        public static void SendLocation(TcpClient client, string location, bool forwardToGUI)
         {
             try
             {
-                string[] outputMessages = { Request_Data.RequestTypes.UnitInfoMessageID, Request_Data.RequestTypes.RequestLocationMessageID, mac };
+                string[] outputMessages = { Request_Data.RequestTypes.UnitInfoMessageID, Request_Data.RequestTypes.RequestLocationMessageID, location };
                 string outputMessage = LocalOutgoingMessages.ParseOutgoingMessage(outputMessages);
                 LocalOutgoingMessages.WriteMessageToClient(client, outputMessage, forwardToGUI);
             }
@@ -91,13 +91,13 @@ namespace Unity_Lite_Service.Classes.SocketCommunicator.Local_Server.Send_Data
             }
         }
         /// <summary>
-        /// As with location, the mac argument is sent unchanged as the display model value.
+        /// As with location, the displayModel argument is sent unchanged.
         /// </summary>
-        public static void SendDisplayModel(TcpClient client, string mac, bool forwardToGUI)
+        public static void SendDisplayModel(TcpClient client, string displayModel, bool forwardToGUI)
         {
             try
             {
-                string[] outputMessages = { Request_Data.RequestTypes.UnitInfoMessageID, Request_Data.RequestTypes.RequestDisplayModelMessageID, mac };
+                string[] outputMessages = { Request_Data.RequestTypes.UnitInfoMessageID, Request_Data.RequestTypes.RequestDisplayModelMessageID, displayModel };
                 string outputMessage = LocalOutgoingMessages.ParseOutgoingMessage(outputMessages);
                 LocalOutgoingMessages.WriteMessageToClient(client, outputMessage, forwardToGUI);
             }
@@ -107,13 +107,13 @@ namespace Unity_Lite_Service.Classes.SocketCommunicator.Local_Server.Send_Data
             }
         }
         /// <summary>
-        /// The mac argument is sent unchanged as the unit type value.
+        /// The unitType argument is sent unchanged.
         /// </summary>
-        public static void SendUnitType(TcpClient client, string mac, bool forwardToGUI)
+        public static void SendUnitType(TcpClient client, string unitType, bool forwardToGUI)
         {
             try
             {
-                string[] outputMessages = { Request_Data.RequestTypes.UnitInfoMessageID, Request_Data.RequestTypes.RequestUnitTypeMessageID, mac };
+                string[] outputMessages = { Request_Data.RequestTypes.UnitInfoMessageID, Request_Data.RequestTypes.RequestUnitTypeMessageID, unitType };
                 string outputMessage = LocalOutgoingMessages.ParseOutgoingMessage(outputMessages);
                 LocalOutgoingMessages.WriteMessageToClient(client, outputMessage, forwardToGUI);
             }
