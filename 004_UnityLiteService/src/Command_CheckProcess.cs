@@ -19,8 +19,8 @@ namespace Unity_Lite_Service
             {
                 // The name is matched without the .exe extension, so "notepad" matches but
                 // "notepad.exe" does not.
-                Process[] response = Process.GetProcessesByName(args[0]);
-                if (response.Length == 0)
+                Process[] processes = Process.GetProcessesByName(args[0]);
+                if (processes.Length == 0)
                 {
                     result = "Process " + args[0] + " is not running";
                     // Running and not running both return INFO, so callers must read the text to

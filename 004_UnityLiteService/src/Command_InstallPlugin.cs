@@ -36,16 +36,16 @@ namespace Unity_Lite_Service
                 }
                 foreach (var fileURL in filesToDownload)
                 {
-                    string csOut;
-                    Unity_Common_Lib.LOG_TYPE result2;
+                    string downloadOutput;
+                    Unity_Common_Lib.LOG_TYPE downloadType;
                     var fullFileURL = WebUtils.PluginURL?.ToString() + fileURL;
                     var downloadCommand =
                         UnityController.CommandManager.GetCommandKeyword(typeof(Command_DownloadFile)) + " " +
                         fullFileURL +
                         " END";
-                    UnityController.CommandManager.ExecuteBlockingCommand(downloadCommand, out csOut, out result2, replyTo);
+                    UnityController.CommandManager.ExecuteBlockingCommand(downloadCommand, out downloadOutput, out downloadType, replyTo);
                     var fileName = Path.GetFileName(fileURL);
-                    if (result2 == Unity_Common_Lib.LOG_TYPE.OPERATION_SUCCESS)
+                    if (downloadType == Unity_Common_Lib.LOG_TYPE.OPERATION_SUCCESS)
                     {
                         if (File.Exists(PluginManager.PLUGIN_STORE_PATH + fileName))
                         {
@@ -55,7 +55,7 @@ namespace Unity_Lite_Service
                     }
                     else
                     {
-                        result = "There was a problem downloading required file: " + fileName + "\n" + csOut;
+                        result = "There was a problem downloading required file: " + fileName + "\n" + downloadOutput;
                         return Unity_Common_Lib.LOG_TYPE.OPERATION_FAILURE;
                     }
                 }

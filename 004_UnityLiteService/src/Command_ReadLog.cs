@@ -54,9 +54,7 @@ namespace Unity_Lite_Service
                             // error.
                             var start_lines = lines.Take(startLines);
 
-                            string start_result = MergeLogs(start_lines.ToArray());
-
-                            result = start_result;
+                            result = MergeLogs(start_lines.ToArray());
 
                             return LOG_TYPE.INFO;
 
@@ -71,9 +69,7 @@ namespace Unity_Lite_Service
                             // negative skip count returns all lines.
                             var end_lines = lines.Skip(lines.Count() - endLines-1);
 
-                            string end_result = MergeLogs(end_lines.ToArray());
-
-                            result = end_result;
+                            result = MergeLogs(end_lines.ToArray());
 
                             return LOG_TYPE.INFO;
 

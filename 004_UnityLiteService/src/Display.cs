@@ -272,19 +272,19 @@ namespace Unity_Lite_Service
         {
             try
             {
-                System.Diagnostics.Process processName = new System.Diagnostics.Process();
-                processName.StartInfo.UseShellExecute = false;
-                processName.StartInfo.RedirectStandardOutput = true;
-                processName.StartInfo.RedirectStandardError = true;
+                System.Diagnostics.Process process = new System.Diagnostics.Process();
+                process.StartInfo.UseShellExecute = false;
+                process.StartInfo.RedirectStandardOutput = true;
+                process.StartInfo.RedirectStandardError = true;
 
-                processName.StartInfo.FileName = filepath;
-                processName.Start();
+                process.StartInfo.FileName = filepath;
+                process.Start();
 
                 string result = string.Empty;
 
                 // Reads all of standard output first, then all of standard error, and returns them
                 // as one string. Any exception gives an empty string.
-                while (!processName.StandardOutput.EndOfStream)
+                while (!process.StandardOutput.EndOfStream)
                 {
                     // Separators go only between lines, never before the first. On Windows, stdout
                     // lines are joined with no separator, while elsewhere they are joined with
@@ -297,11 +297,11 @@ namespace Unity_Lite_Service
                         }
 
                     }
-                    result += processName.StandardOutput.ReadLine();
+                    result += process.StandardOutput.ReadLine();
 
                 }
 
-                while (!processName.StandardError.EndOfStream)
+                while (!process.StandardError.EndOfStream)
                 {
                     if (result != "")
                     {
@@ -310,10 +310,10 @@ namespace Unity_Lite_Service
                         result += Environment.NewLine;
                     }
 
-                    result += processName.StandardError.ReadLine();
+                    result += process.StandardError.ReadLine();
                 }
 
-                processName.Dispose();
+                process.Dispose();
 
                 return result;
             }

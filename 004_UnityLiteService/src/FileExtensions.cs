@@ -48,7 +48,7 @@ public static class FileExtensions
         }
     }
 
-    public static void ClearReadOnly2(string path)
+    public static void ClearReadOnlyFiles(string path)
     {
         DirectoryInfo directory = new DirectoryInfo(path);
 

@@ -83,7 +83,7 @@ namespace Unity_Lite_Service
 
                 MyImg = new Bitmap(newWidth, newHeight);
 
-                Graphics.FromImage(MyImg).DrawImage((Image)image, 0, 0, newWidth, newHeight);
+                Graphics.FromImage(MyImg).DrawImage(image, 0, 0, newWidth, newHeight);
             }
             catch (Exception ex)
             {

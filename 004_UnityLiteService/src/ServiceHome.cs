@@ -9,7 +9,7 @@ namespace Unity_Lite_Service
         {
             Console.WriteLine("Unity Service Started ...");
             // Start only calls getInstance. Stop does nothing beyond console output.
-            UnityController UnityController = UnityController.getInstance();
+            UnityController.getInstance();
         }
 
         public void Stop()

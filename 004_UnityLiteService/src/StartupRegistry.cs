@@ -19,10 +19,10 @@ namespace Unity_Lite_Service
 
                     if (!string.IsNullOrEmpty(Config.GetAgentAppName()) && !string.IsNullOrWhiteSpace(Config.GetAgentAppName()))
                     {
-                        // Get agent registry path
-                        string agentRegistryPath = Config.AgentEXEPath;
+                        // Get agent exe path
+                        string agentExePath = Config.AgentEXEPath;
 
-                        new RegistryUtils().WriteLMOrCU(Config.GetAgentAppName(), agentRegistryPath, StartupRegistryPath, "");
+                        new RegistryUtils().WriteLMOrCU(Config.GetAgentAppName(), agentExePath, StartupRegistryPath, "");
                     }
                 }
             }

@@ -28,7 +28,7 @@ namespace Unity_Lite_Service
             catch (Exception ex)
             {
                 Log.WriteToLog("Error retrieiving last rebooted time: " + ex.Message, Log.LogType.INFO, true);
-                return LastRebootedTime2();
+                return LastRebootedTimeFromStopwatch();
             }
 
         }
@@ -60,7 +60,7 @@ namespace Unity_Lite_Service
         /// Treats the Stopwatch timestamp over its frequency as seconds since start. Returns an
         /// empty string on failure.
         /// </summary>
-        private static string LastRebootedTime2()
+        private static string LastRebootedTimeFromStopwatch()
         {
             try
             {
