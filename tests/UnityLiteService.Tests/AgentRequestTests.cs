@@ -10,7 +10,7 @@ using static UnityLiteService.Tests.ServiceFixture;
 namespace UnityLiteService.Tests
 {
     /// <summary>
-    /// The agent's requests R1–R10 over the local listener, as the agent sends them.
+    /// The agent's requests of every group over the local listener, as the agent sends them.
     /// </summary>
     [Collection("service")]
     public class AgentRequestTests
