@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 using System.Diagnostics;
-using System.IO;
 using System.Windows.Forms;
 using Unity_Common_Lib;
 using Unity_Lite_Service.Classes.Screenshots;
@@ -60,7 +59,7 @@ namespace Unity_Lite_Service
                             break;
                         }
                     case Common.OS_Type.linux:
-                        { result = Processes.ExecuteBashScriptWithResponse(Path.Combine("screen_dimensions")).Message; break; }
+                        { result = Processes.ExecuteBashScriptWithResponse("screen_dimensions").Message; break; }
                 }
 
                 // Each line must look like "WIDTHxHEIGHT+X+Y". For example, "1920x1080+1920+0"
@@ -123,7 +122,7 @@ namespace Unity_Lite_Service
         /// <summary>
         /// The script output is only logged. This method always returns null.
         /// </summary>
-        public static string TakeMulitScreen()
+        public static string TakeMultiScreen()
         {
             string ss = Processes.ExecuteBashScriptWithResponse("screen_multi_capture").Message;
             Log.WriteInfo(ss);

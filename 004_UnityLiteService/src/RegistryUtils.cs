@@ -28,7 +28,7 @@ namespace Unity_Lite_Service
         /// </summary>
         public object Read(string name)
         {
-            return Read2(name, DefaultKeyPath, null);
+            return ReadLMOrCU(name, DefaultKeyPath, null);
         }
 
         public bool Write(string name, string value)
@@ -89,7 +89,7 @@ namespace Unity_Lite_Service
         /// The value called name in the key at path: in HKEY_USERS\user when user is given,
         /// otherwise in HKLM and then HKCU (where WriteLMOrCU falls back to). Null when missing.
         /// </summary>
-        public object Read2(string name, string path, string user)
+        public object ReadLMOrCU(string name, string path, string user)
         {
             try
             {
@@ -134,7 +134,7 @@ namespace Unity_Lite_Service
         }
 
         /// <summary>
-        /// Deletes the value called name from the key at path in the same hives as Read2. True when
+        /// Deletes the value called name from the key at path in the same hives as ReadLMOrCU. True when
         /// it was deleted from at least one.
         /// </summary>
         public bool DeleteKey(string name, string path, string user)

@@ -40,7 +40,7 @@ namespace Unity_Lite_Service
                 if (!string.IsNullOrEmpty(agentRegistryKey) && !string.IsNullOrWhiteSpace(agentRegistryKey))
                 {
                     // Read Registry
-                    object StartupReg = new RegistryUtils().Read2(agentRegistryKey, StartupRegistryPath, "");
+                    object StartupReg = new RegistryUtils().ReadLMOrCU(agentRegistryKey, StartupRegistryPath, "");
 
                     if (StartupReg != null)
                     {

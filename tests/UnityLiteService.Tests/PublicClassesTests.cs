@@ -99,7 +99,7 @@ namespace UnityLiteService.Tests
         {
             File.Delete(Screenshot.ScreenshotPath);
 
-            Display.TakeMulitScreen();
+            Display.TakeMultiScreen();
             using (Image img = Display.GetMultiScreen())
             {
                 Assert.Equal(Display.GetTotalDisplayResolution(), img.Width + "x" + img.Height);
@@ -237,7 +237,7 @@ namespace UnityLiteService.Tests
                 Assert.False(registry.DeleteKey(name));
 
                 Assert.True(registry.WriteLMOrCU(name, "/opt/agent.exe", run, ""));
-                Assert.Equal("/opt/agent.exe", registry.Read2(name, run, ""));
+                Assert.Equal("/opt/agent.exe", registry.ReadLMOrCU(name, run, ""));
             }
             finally
             {

@@ -318,7 +318,7 @@ namespace RS232_Display_Controller.Classes
             {
                 string message = rs.message;
                 bool result = false;
-                string reqId = "";
+                string error = "";
                 // Cleared before sending, so a late reply to an earlier command is not taken for
                 // this one and this one's reply, which RSCallback fills in from another thread, is
                 // not wiped out.
@@ -327,11 +327,11 @@ namespace RS232_Display_Controller.Classes
                 // including null, goes through SendCommandNew with the monitor id.
                 if (rs.fullOrPartial != null && rs.fullOrPartial.Equals("Full", StringComparison.OrdinalIgnoreCase))
                 {
-                    result = ComController.comController.SendCompleteCommand(rs.message, this.RSCallback, ref reqId, ComController.comController.GetScreenBuilder().GetCommunicationsMessageType());
+                    result = ComController.comController.SendCompleteCommand(rs.message, this.RSCallback, ref error, ComController.comController.GetScreenBuilder().GetCommunicationsMessageType());
                 }
                 else
                 {
-                    result = ComController.comController.SendCommandNew(message, task.monitorId, this.RSCallback, ref reqId, ComController.comController.GetScreenBuilder().GetCommunicationsMessageType());
+                    result = ComController.comController.SendCommandNew(message, task.monitorId, this.RSCallback, ref error, ComController.comController.GetScreenBuilder().GetCommunicationsMessageType());
                 }
 
                 if (result == true)
