@@ -11,7 +11,7 @@ using static UnityLiteService.Tests.ServiceFixture;
 namespace UnityLiteService.Tests
 {
     /// <summary>
-    /// The jobs that ask the central web server (the stand-in on 127.0.0.1:8085 knows MAC 00:11:22:33:44:55 as unit 7,
+    /// The commands and requests that ask the central web server (the stand-in on 127.0.0.1:8085 knows MAC 00:11:22:33:44:55 as unit 7,
     /// with its record, 3 feeds and 2 RS232 commands).
     /// </summary>
     [Collection("service")]
