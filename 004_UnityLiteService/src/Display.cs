@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 using System.Diagnostics;
-using System.IO;
 using System.Windows.Forms;
 using Unity_Common_Lib;
 using Unity_Lite_Service.Classes.Screenshots;
@@ -60,7 +59,7 @@ namespace Unity_Lite_Service
                             break;
                         }
                     case Common.OS_Type.linux:
-                        { result = Processes.ExecuteBashScriptWithResponse(Path.Combine("screen_dimensions")).Message; break; }
+                        { result = Processes.ExecuteBashScriptWithResponse("screen_dimensions").Message; break; }
                 }
 
                 // Each line must look like "WIDTHxHEIGHT+X+Y". For example, "1920x1080+1920+0"
@@ -123,7 +122,7 @@ namespace Unity_Lite_Service
         /// <summary>
         /// The script output is only logged. This method always returns null.
         /// </summary>
-        public static string TakeMulitScreen()
+        public static string TakeMultiScreen()
         {
             string ss = Processes.ExecuteBashScriptWithResponse("screen_multi_capture").Message;
             Log.WriteInfo(ss);
@@ -272,19 +271,19 @@ namespace Unity_Lite_Service
         {
             try
             {
-                System.Diagnostics.Process processName = new System.Diagnostics.Process();
-                processName.StartInfo.UseShellExecute = false;
-                processName.StartInfo.RedirectStandardOutput = true;
-                processName.StartInfo.RedirectStandardError = true;
+                System.Diagnostics.Process process = new System.Diagnostics.Process();
+                process.StartInfo.UseShellExecute = false;
+                process.StartInfo.RedirectStandardOutput = true;
+                process.StartInfo.RedirectStandardError = true;
 
-                processName.StartInfo.FileName = filepath;
-                processName.Start();
+                process.StartInfo.FileName = filepath;
+                process.Start();
 
                 string result = string.Empty;
 
                 // Reads all of standard output first, then all of standard error, and returns them
                 // as one string. Any exception gives an empty string.
-                while (!processName.StandardOutput.EndOfStream)
+                while (!process.StandardOutput.EndOfStream)
                 {
                     // Separators go only between lines, never before the first. On Windows, stdout
                     // lines are joined with no separator, while elsewhere they are joined with
@@ -297,11 +296,11 @@ namespace Unity_Lite_Service
                         }
 
                     }
-                    result += processName.StandardOutput.ReadLine();
+                    result += process.StandardOutput.ReadLine();
 
                 }
 
-                while (!processName.StandardError.EndOfStream)
+                while (!process.StandardError.EndOfStream)
                 {
                     if (result != "")
                     {
@@ -310,10 +309,10 @@ namespace Unity_Lite_Service
                         result += Environment.NewLine;
                     }
 
-                    result += processName.StandardError.ReadLine();
+                    result += process.StandardError.ReadLine();
                 }
 
-                processName.Dispose();
+                process.Dispose();
 
                 return result;
             }
